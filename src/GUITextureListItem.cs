@@ -1,0 +1,44 @@
+using UnityEngine;
+
+public class GUITextureListItem : TUIListItem
+{
+  public UITexture Texture;
+  public Shader Shader;
+
+  protected override void OnDataChanged(object data)
+  {
+    base.OnDataChanged(data);
+
+    var texture = data as Texture2D;
+    if (texture != null)
+    {
+      // Each item gets its own material so a shared one is not changed; without a Shader it reuses
+      // the current material's shader.
+      Texture.material = new Material(Shader ?? Texture.material.shader);
+      Texture.mainTexture = texture;
+    }
+  }
+
+  /// <summary>
+  /// Position among active siblings: inactive ones before this item are not counted. Returns 0 if
+  /// the item is not found.
+  /// </summary>
+  public int GetIndex()
+  {
+    var index = 0;
+    for (var i = 0; i < transform.parent.childCount; ++i)
+    {
+      var child = transform.parent.GetChild(i);
+      if (!child.gameObject.activeSelf)
+      {
+        index++;
+      }
+      else if (child == transform)
+      {
+        return i - index;
+      }
+    }
+
+    return 0;
+  }
+}
