@@ -10,6 +10,9 @@ public class HostSession
     /// <summary>Simulated seconds run after each command.</summary>
     public const float SecondsPerCommand = 0.5f;
 
+    /// <summary>How long `hold` keeps the finger down.</summary>
+    public const float HoldSeconds = 1f;
+
     readonly TextWriter _out;
 
     public HostSession(TextWriter output) { _out = output; }
@@ -19,6 +22,9 @@ public class HostSession
     public void Start()
     {
         Scenes.RegisterAll();
+        var input = new GameObject("FingerGestures");
+        input.AddComponent<FingerGestures>();
+        UnityEngine.Object.DontDestroyOnLoad(input);
         Engine.LoadLevelNow("UI-MainMenu");
         Engine.Step();
     }
@@ -30,16 +36,23 @@ public class HostSession
         var parts = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         if (parts.Length == 0) return;
         string arg = string.Join(" ", parts.Skip(1));
-        if (Run(parts[0].ToLowerInvariant(), arg) && !Finished) Engine.RunSeconds(SecondsPerCommand);
+        try
+        {
+            if (Run(parts[0].ToLowerInvariant(), arg, parts) && !Finished) Engine.RunSeconds(SecondsPerCommand);
+        }
+        catch (FormatException)
+        {
+            _out.WriteLine("bad arguments: " + line);
+        }
     }
 
     /// <summary>Runs one command; tells whether the usual frames should follow it.</summary>
-    bool Run(string command, string arg)
+    bool Run(string command, string arg, string[] parts)
     {
         switch (command)
         {
             case "wait":
-                Engine.RunSeconds(float.Parse(arg, CultureInfo.InvariantCulture));
+                Engine.RunSeconds(Number(arg));
                 return false;
             case "show":
                 ScreenPrinter.Print(_out);
@@ -47,9 +60,71 @@ public class HostSession
             case "quit":
                 Application.Quit();
                 return false;
+            case "click":
+                var clicked = Find(arg);
+                if (clicked == null || !UICamera.HostClick(clicked)) _out.WriteLine("cannot click " + arg);
+                return true;
+            case "tap":
+            case "hold":
+                var target = Find(arg);
+                if (target == null) { _out.WriteLine("nothing to " + command + ": " + arg); return false; }
+                Touch(target, command == "hold" ? HoldSeconds : 0f);
+                return true;
+            case "drag":
+                FingerGestures.SimulateDrag(new Vector2(Number(parts[1]), Number(parts[2])));
+                return true;
+            case "pinch":
+                FingerGestures.SimulatePinch(Number(arg));
+                return true;
+            case "twist":
+                FingerGestures.SimulateTwist(Number(arg));
+                return true;
+            case "key":
+                Input.Inject(null);
+                return true;
             default:
                 _out.WriteLine("unknown command: " + command);
                 return false;
         }
+    }
+
+    static float Number(string text) { return float.Parse(text, CultureInfo.InvariantCulture); }
+
+    /// <summary>A finger down on the object, held for the given time, then lifted; UI objects also become NGUI's hit.</summary>
+    static void Touch(GameObject target, float seconds)
+    {
+        var position = ScreenPosition(target);
+        UICamera.HostTouchTarget = IsUI(target) ? target : null;
+        int finger = FingerGestures.SimulateFingerDown(target, position);
+        Engine.Step();
+        if (seconds > 0f) Engine.RunSeconds(seconds);
+        FingerGestures.SimulateFingerUp(finger);
+        Engine.Step();
+        UICamera.HostTouchTarget = null;
+    }
+
+    static bool IsUI(GameObject go) { return go.GetComponentInParent<UIRoot>() != null; }
+
+    static Vector2 ScreenPosition(GameObject go)
+    {
+        var cam = Camera.main;
+        if (cam == null || IsUI(go)) return new Vector2(Screen.width / 2f, Screen.height / 2f);
+        var p = cam.WorldToScreenPoint(go.transform.position);
+        return new Vector2(p.x, p.y);
+    }
+
+    /// <summary>The active object of that name (or path), or a board tile by its number.</summary>
+    public static GameObject Find(string name)
+    {
+        if (int.TryParse(name, NumberStyles.Integer, CultureInfo.InvariantCulture, out int tile)) name = "Tile " + tile;
+        var found = GameObject.Find(name);
+        if (found != null) return found;
+        return Engine.Scenes().SelectMany(s => s).SelectMany(r => r.GetComponentsInChildren<Transform>())
+            .Select(t => t.gameObject).FirstOrDefault(g => g.name == name || PathOf(g).EndsWith("/" + name));
+    }
+
+    static string PathOf(GameObject go)
+    {
+        return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
     }
 }
