@@ -537,7 +537,7 @@ public class AIAttackBehavior : AIBehavior
             effect = unit.RuneEffect;
             if (effect != null &&
                 effect.Rune != null &&
-                effect.Rune.RuneType == RuneType.Absorb)
+                effect.Rune.RuneType == Rune.Type.Absorb)
                 plusDamage += effect.Rune.Value;
         }
 

@@ -135,7 +135,9 @@ public class CampaignNode
         DestroyStrongholds,
         ProtectStrongholds,
         UseCreature,
-        CreatureType
+        CreatureType,
+        Free,
+        AchievedAllOtherStars
     }
 
     #endregion

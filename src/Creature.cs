@@ -172,6 +172,27 @@ public class Creature : GameUnit
 		return list;
 	}
 
+	public List<TileNode> GetMoveNodes(TileNode fromNode, Vector3 direction)
+	{
+		if (HasSummoningSickness || _hasMoved || fromNode == null)
+		{
+			return new List<TileNode>();
+		}
+		if (_hasAttacked && !CanMoveAfterAttack)
+		{
+			return new List<TileNode>();
+		}
+		// Only tiles along the one direction, within the reach left after getting to fromNode.
+		int num = GetMoveRange(Owner.Power) - Node.TileCountTo(fromNode);
+		List<TileNode> list = fromNode.GetNeighbours(direction, num, MoveTileLayers, !IsFlying);
+		if (list != null)
+		{
+			list = list.FindAll((n) => n.Units.Count == 0 && OccupyTileLayers.IsSet(n.TileTypesMask));
+			list.RemoveAll((n) => !n.IsResourceTile() && n.ControlledByPlayer != null && n.ControlledByPlayer != Owner);
+		}
+		return list;
+	}
+
 	public List<TileNode> GetAttackNodes(TileNode fromNode, Vector3 direction)
 	{
 		if (HasSummoningSickness || _hasAttacked || fromNode == null)
@@ -313,6 +334,25 @@ public class Creature : GameUnit
 	public bool IsActionNode(TileNode node)
 	{
 		return IsMoveNode(node) || IsAttackNode(node);
+	}
+
+	/// <summary>
+	/// The action an attack of this creature counts as; Invalid for a creature that cannot attack.
+	/// </summary>
+	public ActionType GetAttackActionType()
+	{
+		switch (AttackType)
+		{
+			case AttackType.Melee:
+				return ActionType.AttackMelee;
+			case AttackType.Ranged:
+			case AttackType.SpellCaster:
+				return ActionType.AttackRanged;
+			case AttackType.Healer:
+				return ActionType.Heal;
+			default:
+				return ActionType.Invalid;
+		}
 	}
 
 	public int GetMoveCost(TileNode toNode)

@@ -450,7 +450,7 @@ public static class Game {
         RefreshWarlords();
         RefreshResourceGrids();
 
-        Network = new DummyNetwork();
+        Network = Application.platform == RuntimePlatform.Android ? (IGameNetworkService)new GooglePlayGames() : new DummyNetwork();
         if (Network != null)
         {
             Network.PacketReceived += OnNetworkPacketReceived;

@@ -867,7 +867,7 @@ public class GameController : MonoBehaviour
 	{
 		GamePlayer player = Players[playerIndex];
 		var nodes = player.GetStartNodes(1);
-		if(reverse) nodes = nodes.Reverse();
+		if(reverse) nodes.Reverse();
 		foreach(TileNode node in nodes) {
 			SpawnUnit(player.Warlord.Stronghold, player, node);
 			node.ShowMarker(false);

@@ -23,6 +23,7 @@ public class Rune : MonoBehaviour
         RemoveSummoningSickness,
         Leech,
         ModifyAttribute,
+        Absorb,
     }
 
     public enum Attributes

@@ -1,0 +1,8 @@
+public enum Achievement
+{
+    ANewBeginning,
+    BrotherCanYouHearMe,
+    ThePathThatDivides,
+    HymnOfAThousandVoices,
+    TheRoadToRevolution
+}

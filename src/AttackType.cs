@@ -1,0 +1,8 @@
+public enum AttackType
+{
+    Standard,
+    Melee,
+    Ranged,
+    SpellCaster,
+    Healer
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether a rune is cast on a unit or on the tile itself.
+/// </summary>
+public enum TargetType
+{
+    Unit,
+    TileNode
+}

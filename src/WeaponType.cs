@@ -1,0 +1,11 @@
+/// <summary>
+/// What a creature attacks with.
+/// </summary>
+public enum WeaponType
+{
+    None,
+    Blade,
+    Blunt,
+    Projectile,
+    Magic
+}
