@@ -119,8 +119,14 @@ public class HostSession
         if (int.TryParse(name, NumberStyles.Integer, CultureInfo.InvariantCulture, out int tile)) name = "Tile " + tile;
         var found = GameObject.Find(name);
         if (found != null) return found;
-        return Engine.Scenes().SelectMany(s => s).SelectMany(r => r.GetComponentsInChildren<Transform>())
-            .Select(t => t.gameObject).FirstOrDefault(g => g.name == name || PathOf(g).EndsWith("/" + name));
+        var objects = Engine.Scenes().SelectMany(s => s).SelectMany(r => r.GetComponentsInChildren<Transform>())
+            .Select(t => t.gameObject).ToList();
+        found = objects.FirstOrDefault(g => g.name == name || PathOf(g).EndsWith("/" + name));
+        if (found != null) return found;
+        // Else the button whose label reads so, e.g. `click Painter` for the creature list's Painter.
+        var label = objects.Select(g => g.GetComponent<UILabel>())
+            .FirstOrDefault(l => l != null && l.enabled && l.text == name && l.GetComponentInParent<UIButton>() != null);
+        return label != null ? label.GetComponentInParent<UIButton>().gameObject : null;
     }
 
     static string PathOf(GameObject go)

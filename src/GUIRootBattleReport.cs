@@ -28,6 +28,28 @@ public class GUIRootBattleReport : MonoBehaviour
 
     public GameObject BattleWonEffect;
 
+    public void Start()
+    {
+        // Fills the report from the battle that just ended: the winner, the rounds, and for a won
+        // campaign stage its stars and epilogue, with Continue instead of Retry.
+        var stats = Game.Controller.Stats;
+        var node = Game.GameMode == GameMode.SinglePlayerCampaign ? Game.CampaignNode : null;
+        bool won = stats.Winner != null && stats.Winner.IsHumanPlayer;
+        VictoryLabel.text = string.Format(Localization.Get("BATTLE_REPORT_WINNER"), stats.Winner != null ? stats.Winner.Name : string.Empty);
+        RoundLabel.text = string.Format(Localization.Get("ROUND_NR"), Game.Controller.CurrentRound);
+        EpilogueLabel.text = node != null && won ? Localization.Get(node.Epilogue) : string.Empty;
+        ContinueButton.SetActive(node != null && won);
+        RetryButton.SetActive(node == null || !won);
+        for (int i = 0; i < Pentagrams.Length; i++)
+        {
+            bool shown = node != null && i < node.Stars.Count;
+            Pentagrams[i].gameObject.SetActive(shown);
+            if (shown)
+                Pentagrams[i].Set(node, node.Stars[i]);
+        }
+        ButtonGrid.Reposition();
+    }
+
     public void BTN_Menu()
     {
         Game.LoadMenu();

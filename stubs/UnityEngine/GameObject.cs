@@ -42,7 +42,7 @@ namespace UnityEngine
         {
             get
             {
-                if (_destroyed || !_activeSelf) return false;
+                if (_destroyed || !_activeSelf || _isAsset) return false;
                 var parent = _transform.parent;
                 return parent == null || parent.gameObject.activeInHierarchy;
             }

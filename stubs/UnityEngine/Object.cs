@@ -111,6 +111,8 @@ namespace UnityEngine
                         CopyFields(c, (Component)pair.Value, map);
                 if (position.HasValue) clone.transform.position = position.Value;
                 if (rotation.HasValue) clone.transform.rotation = rotation.Value;
+                foreach (var go in created)
+                    foreach (var c in go._components.ToList()) Engine.OnComponentAdded(c);
             }
             return original is GameObject ? clone : (Object)map[original];
         }
