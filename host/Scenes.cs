@@ -82,10 +82,10 @@ public static partial class Scenes
         return spell;
     }
 
-    /// <summary>The 8 x 8 board: MapNav makes its tiles when it wakes.</summary>
+    /// <summary>The 7 x 9 board: MapNav makes its tiles when it wakes.</summary>
     public static MapNav Board(GameObject go)
     {
-        go.transform.position = new Vector3(-2.46f, 0f, -3.5f);
+        go.transform.position = new Vector3(-1.96f, 0f, -4f);
         return go.AddComponent<MapNav>();
     }
 

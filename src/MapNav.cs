@@ -4,12 +4,12 @@ using UnityEngine;
 
 /// <summary>
 /// The board: nodesXCount tiles along X in a row, nodesYCount rows stacked along +Z, stored row-major.
-/// Row 0 is side 1's edge.
+/// Row 0 is side 1's edge. The tutorial's tile numbers are laid out for 7 tiles a row and 9 rows.
 /// </summary>
 public class MapNav : MonoBehaviour
 {
-    public int nodesXCount = 8;
-    public int nodesYCount = 8;
+    public int nodesXCount = 7;
+    public int nodesYCount = 9;
     public float TileSize = 1f;
     public TileNode[] nodes;
 
