@@ -82,6 +82,10 @@ public class HostSession
             case "key":
                 Input.Inject(null);
                 return true;
+            case "answer":
+                var popup = AndroidNativePopups.Current;
+                if (popup == null || !AndroidNativePopups.Answer(arg)) _out.WriteLine("nothing to answer " + arg);
+                return true;
             default:
                 _out.WriteLine("unknown command: " + command);
                 return false;

@@ -13,7 +13,16 @@ public static partial class Scenes
         Engine.RegisterScene("Audio", Audio);
         foreach (var scene in Resources.LoadAll("Battlegrounds", typeof(Battleground)).Cast<Battleground>().Select(b => b.Scene).Distinct())
             Engine.RegisterScene(scene, Battleground);
+        RegisterCampaign();
+        RegisterTutorial();
+        RegisterServices();
+        RegisterNetwork();
     }
+
+    static partial void RegisterCampaign();
+    static partial void RegisterTutorial();
+    static partial void RegisterServices();
+    static partial void RegisterNetwork();
 
     static void MainMenu()
     {
@@ -26,7 +35,23 @@ public static partial class Scenes
         Kit.Button(menu, "Skirmish", "Skirmish", Game.PlaySkirmish);
         Kit.Button(menu, "Local", "Local", Game.PlayMultiplayerLocal);
         Kit.Button(menu, "Tutorial", "Tutorial", Game.PlayTutorial);
+        Kit.Button(menu, "Credits", "Credits", () => Application.LoadLevel("UI-Credits"));
+        Kit.Button(menu, "Competitions", "Competitions", GUICompetitionDialog.Show);
         Kit.Button(menu, "Quit", "Quit", Game.Quit);
+
+        var online = Kit.Child(root, "Online");
+        Kit.Button(online, "QuickMatch", "Quick match", () => Game.Network.StartQuickGame());
+        Kit.Button(online, "Invite", "Invite", () => Game.Network.InvitePlayers());
+        Kit.Button(online, "Inbox", "Invitations", () => Game.Network.ShowInvitations());
+
+        var panel = Kit.Child(root, "NetworkPanel").AddComponent<GUINetworkServicePanel>();
+        var signIn = Kit.Button(panel.gameObject, "SignIn", null, panel, "BTN_SignIn_Clicked");
+        panel.DisplayNameLabel = Kit.Label(signIn.gameObject, "DisplayName");
+        panel.ModalCollider = Kit.Button(panel.gameObject, "ModalCollider", null, panel, "ModalCollider_Clicked").gameObject;
+        panel.SignedInButtons = Kit.Child(panel.gameObject, "SignedInButtons");
+        Kit.Button(panel.SignedInButtons, "Achievements", "Achievements", panel, "BTN_Achievements_Clicked");
+        Kit.Button(panel.SignedInButtons, "Leaderboards", "Leaderboards", panel, "BTN_Leaderboards_Clicked");
+        Kit.Button(panel.SignedInButtons, "SignOut", "Sign out", panel, "BTN_SignOut_Clicked");
     }
 
     static void CustomGame()

@@ -17,6 +17,7 @@ public static class ScreenPrinter
             foreach (var root in scene.Where(g => g.activeSelf && g.hideFlags == HideFlags.None)) PrintObject(lines, root.transform, 1);
             output.Write("[" + scene.Key + "]\n" + lines);
         }
+        foreach (var popup in AndroidNativePopups.Open) output.WriteLine("[Android pop-up] " + popup);
         var map = Object.FindObjectOfType<MapNav>();
         if (map != null && map.nodes != null) PrintBoard(output, map);
     }
