@@ -86,6 +86,10 @@ public static class ScreenPrinter
 
     static void PrintBoard(TextWriter output, MapNav map)
     {
+        var camera = Camera.main;
+        if (camera != null)
+            output.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Camera at ({0:0.0}, {1:0.0}, {2:0.0}) turned {3:0} degrees{4}",
+                camera.transform.position.x, camera.transform.position.y, camera.transform.position.z, camera.transform.eulerAngles.y, camera.orthographic ? ", top-down 2D view" : ""));
         output.WriteLine("Board (side 2's edge at the top, side 1's at the bottom; $ resource tile, + rune effect; markers: m move, a attack, x attack a unit, h heal, s spawn, r rune, o area, u/z own unit ready/spent, capitals selected):");
         for (int row = map.nodesYCount - 1; row >= 0; row--)
         {
