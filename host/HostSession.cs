@@ -82,6 +82,13 @@ public class HostSession
             case "key":
                 Input.Inject(null);
                 return true;
+            case "type":
+                // type NAME TEXT: the text typed into that input field, whose onChange then runs.
+                var field = parts.Length > 1 ? Find(parts[1]) : null;
+                var input = field != null ? field.GetComponent<UIInput>() : null;
+                if (input == null) { _out.WriteLine("no input to type in: " + arg); return false; }
+                input.value = string.Join(" ", parts.Skip(2));
+                return true;
             case "answer":
                 var popup = AndroidNativePopups.Current;
                 if (popup == null || !AndroidNativePopups.Answer(arg)) _out.WriteLine("nothing to answer " + arg);

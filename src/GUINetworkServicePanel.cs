@@ -67,7 +67,8 @@ public class GUINetworkServicePanel : MonoBehaviour
 
 	public void BTN_Achievements_Clicked()
 	{
-		// Only the spinner is stopped in this class, and only when authentication changes.
+		// The spinner and blocked input are cleared by OnAuthenticationChanged, which the service
+		// raises again when its screen closes.
 		Handheld.StartActivityIndicator();
 		Game.EnableInput(false);
 		Game.Network.ShowAchievements();
@@ -95,6 +96,7 @@ public class GUINetworkServicePanel : MonoBehaviour
 	private void OnAuthenticationChanged(IGameNetworkService gameNetworkService)
 	{
 		Handheld.StopActivityIndicator();
+		Game.EnableInput(true);
 		if (gameNetworkService.IsSignedIn)
 		{
 			if (DisplayNameLabel != null)

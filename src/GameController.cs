@@ -1401,7 +1401,8 @@ public class GameController : MonoBehaviour
 					SetTapActionNode(SelectedSpawnNode);
 				} else {
 					SetTapActionNode(null);
-					SpawnUnit(creature, CurrentPlayer, SelectedSpawnNode);
+					TileNode spawnNode = SelectedSpawnNode;
+					SpawnUnit(creature, CurrentPlayer, spawnNode);
 					UI.SetSelectedUnitWidget(null);
 					ResetTileNodeMarkers();
 					UnitGhostManager.Instance.HideGhost(creature);
@@ -1410,7 +1411,7 @@ public class GameController : MonoBehaviour
 						int creatureIndex = CurrentPlayer.CreatureDeck.IndexOf(creature);
 						GameNetworkPacket packet = new GameNetworkPacket(PacketType.SpawnCreature);
 						packet.Write((byte)creatureIndex);
-						packet.Write((byte)SelectedSpawnNode.Idx);
+						packet.Write((byte)spawnNode.Idx);
 						Game.Network.Send(packet);
 					}
 				}

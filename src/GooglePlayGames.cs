@@ -264,7 +264,7 @@ public class GooglePlayGames : IGameNetworkService
     private void Send(PacketType type, byte[] parameters)
     {
         int bytesCount = parameters != null ? parameters.Length : 0;
-        var bytes = new byte[bytesCount + 2];
+        var bytes = new byte[bytesCount + 1];
 
         bytes[0] = (byte)type;
         if (parameters != null && parameters.Length > 0) parameters.CopyTo(bytes, 1);

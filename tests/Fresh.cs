@@ -20,10 +20,24 @@ public abstract class Fresh : IDisposable
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
         Engine.Reset();
         AndroidNativePopups.CloseAll();
+        ResetStatics();
+    }
+
+    static void ResetStatics()
+    {
         foreach (var type in typeof(Game).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
             foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 if (!field.IsLiteral && !field.IsInitOnly)
                     field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+    }
+
+    /// <summary>Ends this run of the program (prefs saved, as on quitting); the next Play starts a new run on the same data folder.</summary>
+    protected void Restart()
+    {
+        PlayerPrefs.Save();
+        Engine.Reset();
+        ResetStatics();
+        _host = null;
     }
 
     /// <summary>Starts the host (main menu) and runs the typed commands; returns what was printed.</summary>

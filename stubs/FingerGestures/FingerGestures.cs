@@ -56,12 +56,18 @@ public class FingerGestures : MonoBehaviour
     #region Stand-in only: the host's touch screen
     // Each call acts at once: it updates the finger, injects the matching UnityEngine.Input touch for the next
     // frame (whether or not FingerGestures is on, as the touch screen would) and, when FingerGestures is on,
-    // runs every enabled recognizer. Selection is what the caller says is under the finger (null: nothing);
+    // runs every enabled recognizer. Selection is what the caller says is under the finger (null: nothing), but a
+    // board object whose colliders are all off cannot be hit, so the ScreenRaycaster picks what lies behind it;
     // the overloads without it ask the ScreenRaycaster.
 
     /// <summary>Puts a finger down; returns its index (the lowest free one), used by Move and Up.</summary>
     public static int SimulateFingerDown(GameObject selection, Vector2 position)
     {
+        if (selection != null && selection.layer != LayerMask.NameToLayer("UI"))
+        {
+            var colliders = selection.GetComponents<Collider>();
+            if (colliders.Length > 0 && colliders.All(c => !c.enabled)) selection = PickObject(position);
+        }
         int index = 0;
         while (_fingers.Any(f => f.Index == index)) index++;
         var finger = new Finger { Index = index, Position = position, StartPosition = position, PreviousPosition = position, StartTime = Time.time, Selection = selection, Tracked = IsOn };

@@ -2,12 +2,14 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>Lays out its active children in one column, in child order, each below the one before it.</summary>
+/// <summary>Lays out its active children in one column, in child order (or by name), each below the one before it.</summary>
 public class UITable : MonoBehaviour
 {
     public delegate void OnReposition();
+    public enum Sorting { None, Alphabetic }
 
     public Vector2 padding = Vector2.zero;
+    public Sorting sorting = Sorting.None;
     public bool repositionNow;
     public OnReposition onReposition;
 
@@ -21,7 +23,10 @@ public class UITable : MonoBehaviour
     public void Reposition()
     {
         float y = 0f;
-        foreach (Transform child in transform)
+        var children = new List<Transform>();
+        foreach (Transform child in transform) children.Add(child);
+        if (sorting == Sorting.Alphabetic) children.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
+        foreach (var child in children)
         {
             if (!child.gameObject.activeSelf) continue;
             var pos = child.localPosition;

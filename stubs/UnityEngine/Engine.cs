@@ -44,6 +44,9 @@ namespace UnityEngine
         /// <summary>Runs one frame: fixed step, Start, Update, coroutines, LateUpdate, end of frame, loads, destroys.</summary>
         public static void Step()
         {
+            // A load asked for between frames (by a host command) ends the frame that asked for it, so a
+            // coroutine that then waits one frame finds the level loaded, as in Unity.
+            DoPendingLoads();
             FrameCount++;
             Time.deltaTime = FrameStep * Time.timeScale;
             Time.time += Time.deltaTime;
