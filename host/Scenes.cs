@@ -16,13 +16,11 @@ public static partial class Scenes
         RegisterCampaign();
         RegisterTutorial();
         RegisterServices();
-        RegisterNetwork();
     }
 
     static partial void RegisterCampaign();
     static partial void RegisterTutorial();
     static partial void RegisterServices();
-    static partial void RegisterNetwork();
 
     static void MainMenu()
     {
@@ -72,6 +70,7 @@ public static partial class Scenes
 
         Kit.Button(setup, "Start", "Start", () => Game.LoadBattleground());
         Kit.Button(setup, "Back", "Back", Game.LoadMenu);
+        setup.AddComponent<MultiplayerSetup>();
     }
 
     static void WarlordSelect(GameObject parent, int side)

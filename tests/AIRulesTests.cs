@@ -19,11 +19,9 @@ public class AIRulesTests : BoardTestBase
     }
 
     /// <summary>Makes a tree for side 1 current (its root does nothing) so behaviours and conditions can be asked directly.</summary>
-    AIBehaviorTree Think()
+    void Think()
     {
-        var tree = new AIBehaviorTree(new TextAsset(Xml)) { Player = P1, Enemy = P2 };
-        Run(tree.Apply());
-        return tree;
+        Run(new AIBehaviorTree(new TextAsset(Xml)) { Player = P1, Enemy = P2 }.Apply());
     }
 
     static void Run(IEnumerator routine)
@@ -111,7 +109,7 @@ public class AIRulesTests : BoardTestBase
     }
 
     [Fact]
-    public void HealingBehaviourHealsTheUnitGainingMostAndMovementSeeksResources()
+    public void HealingBehaviourHealsTheUnitThatGainsMost()
     {
         StartBoard();
         var muse = Place("Muse", P1, 24);
@@ -133,12 +131,19 @@ public class AIRulesTests : BoardTestBase
         Assert.Null(healing.Apply());
         Run(new AIHealingBehavior().Apply().Apply());
         Assert.InRange(judge.Hitpoints, 8 + 2, 8 + 3);
+    }
 
-        // Moving: the resource tile one step ahead beats the one three steps ahead (cost); nothing threatens, so
-        // retreating gains nothing.
+    [Fact]
+    public void MovementBehaviourTakesTheCheapestResourceAndStaysWhenSafe()
+    {
+        StartBoard();
+        Place("Painter", P1, 23);
+        Think();
+        // For the Guitarist the resource tile one step ahead beats the one three steps ahead (cost); the Painter
+        // already stands on one, so moving to another only costs. Nothing threatens, so retreating gains nothing.
         var walker = Place("Guitarist", P1, 18);
-        var capture = new AIMovementBehavior { Mode = AIMovementBehavior.MovementMode.CaptureResources, MovableCreatures = (int)UnitType.Skirmisher };
-        var move = Apply<AIMoveAction>(capture);
+        var move = Apply<AIMoveAction>(new AIMovementBehavior { Mode = AIMovementBehavior.MovementMode.CaptureResources });
+        Assert.Equal(32, move.Weight);
         Assert.Same(walker, move.Creature);
         Assert.Same(Tile(25), move.TargetNode);
         Assert.Null(new AIMovementBehavior { Mode = AIMovementBehavior.MovementMode.Retreat }.Apply());

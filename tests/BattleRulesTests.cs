@@ -120,7 +120,7 @@ public class BattleRulesTests : BoardTestBase
     }
 
     [Fact]
-    public void StunnedTargetsAreSpentUntilTheirTurnEndsButShieldsAndKillsPreventIt()
+    public void StunLastsUntilTheTargetsTurnEndsButShieldsAndKillsPreventIt()
     {
         StartBoard();
         var bailiff = Place("Bailiff", P1, 24);

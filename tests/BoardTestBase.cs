@@ -8,15 +8,15 @@ public abstract class BoardTestBase : Fresh
     protected GamePlayer P2 { get { return Controller.Player2; } }
     protected MapNav Map { get; private set; }
 
-    /// <summary>Warlord 4 (Vesna) against 1 (Columba) on the standard grid (resource tiles 23, 25, 37, 39) unless told otherwise.</summary>
-    protected void StartBoard(int warlord1 = 4, int warlord2 = 1, bool human2 = true, int grid = 0)
+    /// <summary>Vesna (warlord 4) against Columba (1) on the standard grid: resource tiles 23, 25, 37 and 39.</summary>
+    protected void StartBoard()
     {
         Game.GameMode = GameMode.CustomGame;
         Game.IsPlayer1Human = true;
-        Game.IsPlayer2Human = human2;
-        Game.Player1WarlordId = warlord1;
-        Game.Player2WarlordId = warlord2;
-        Game.ResourceGridId = grid;
+        Game.IsPlayer2Human = true;
+        Game.Player1WarlordId = 4;
+        Game.Player2WarlordId = 1;
+        Game.ResourceGridId = 0;
         Game.BattlegroundId = 0;
         Game.RandomizeResourceTiles = false;
         Scenes.RegisterAll();

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -54,7 +53,8 @@ public class NetworkTests : Fresh
         Assert.Contains("Achievement unlocked: YOUR_ACHIEVEMENT_ID_THE_PATH_THAT_DIVIDES", output);
 
         // A restart over the same data folder; the panel's screens leave input on.
-        output = Restart("wait 1", "click SignIn", "click Achievements", "wait 1", "click Leaderboards", "wait 1", "click ModalCollider");
+        Restart();
+        output = Play("wait 1", "click SignIn", "click Achievements", "wait 1", "click Leaderboards", "wait 1", "click ModalCollider");
         Assert.Contains("Achievements of Ann Smith: 1 unlocked\n[Google Play]   YOUR_ACHIEVEMENT_ID_THE_PATH_THAT_DIVIDES", output);
         Assert.Contains("Leaderboards of Ann Smith", output);
         Assert.DoesNotContain("cannot click", output);
@@ -284,19 +284,4 @@ public class NetworkTests : Fresh
     }
 
     #endregion
-
-    /// <summary>A new start of the host over the same data folder (statics cleared as at a fresh start); runs the commands.</summary>
-    string Restart(params string[] commands)
-    {
-        Engine.Reset();
-        foreach (var type in typeof(Game).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
-            foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                if (!field.IsLiteral && !field.IsInitOnly)
-                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-        var start = Output.ToString().Length;
-        var host = new HostSession(Output);
-        host.Start();
-        foreach (var command in commands) host.Execute(command);
-        return Output.ToString().Substring(start);
-    }
 }

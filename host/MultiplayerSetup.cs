@@ -2,19 +2,6 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 
-/// <summary>Online match glue: the custom game scene gets the multiplayer Start (it does nothing in other modes).</summary>
-public static partial class Scenes
-{
-    static partial void RegisterNetwork()
-    {
-        Engine.RegisterScene("UI-CustomGame", () =>
-        {
-            CustomGame();
-            if (Object.FindObjectOfType<MultiplayerSetup>() == null) new GameObject("MultiplayerSetup").AddComponent<MultiplayerSetup>();
-        });
-    }
-}
-
 /// <summary>
 /// Start on the online setup screen (no first-commit root script does it). The match host's PlayerReady
 /// means it pressed Start. The other side, once both pressed Start, loads the battle and sends its
