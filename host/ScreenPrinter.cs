@@ -99,7 +99,7 @@ public static class ScreenPrinter
                 var node = map.GetNode(column, row);
                 var unit = node.Units.FirstOrDefault() as GameUnit;
                 string who = unit == null ? "." : Abbreviation(unit);
-                line.Append(string.Format("{0,2}{1}{2}{3,-8}", node.Idx, node.IsResourceTile() ? '$' : ' ',
+                line.Append(string.Format("{0,2}{1}{2}{3,-8}", node.Idx, node.IsResourceTile() || node.transform.FindChild("resource") != null ? '$' : ' ',
                     node.RuneEffect != null ? '+' : ' ', who + MarkerLetter(node)));
             }
             output.WriteLine(line.ToString().TrimEnd());
