@@ -34,19 +34,9 @@ public class MusicPlayer
         }
     }
 
-    /// <summary>
-    /// The track playing or fading in; null once stopped.
-    /// </summary>
-    public MusicTrack CurrentTrack { get; private set; }
-
-    public bool IsPlaying
+    private bool IsPlaying
     {
         get { return _source != null && _source.isPlaying; }
-    }
-
-    public AudioSource AudioSource
-    {
-        get { return _source; }
     }
 
     /// <summary>
@@ -63,7 +53,6 @@ public class MusicPlayer
 
         EnsureObject();
         bool sameTrack = IsPlaying && _source.clip == track.Clip;
-        CurrentTrack = track;
         Run(sameTrack ? FadeTo(1f, fade) : SwitchTo(track.Clip, fade));
     }
 
@@ -72,7 +61,6 @@ public class MusicPlayer
     /// </summary>
     public void Stop(bool immediately, float fade)
     {
-        CurrentTrack = null;
         if (_source == null)
             return;
         if (immediately || fade <= 0f || !IsPlaying)
