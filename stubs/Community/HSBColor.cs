@@ -18,10 +18,6 @@ public struct HSBColor
         this.a = a;
     }
 
-    public HSBColor(float h, float s, float b) : this(h, s, b, 1f) { }
-
-    public HSBColor(Color color) : this() { this = FromColor(color); }
-
     public static HSBColor FromColor(Color color)
     {
         float max = Mathf.Max(color.r, Mathf.Max(color.g, color.b));

@@ -79,11 +79,7 @@ public class FingerGestures : MonoBehaviour
         return index;
     }
 
-    public static int SimulateFingerDown(Vector2 position) { return SimulateFingerDown(PickObject(position), position); }
-
     public static void SimulateFingerMove(int finger, GameObject selection, Vector2 position) { MoveFingers((finger, selection, position)); }
-
-    public static void SimulateFingerMove(int finger, Vector2 position) { MoveFingers((finger, PickObject(position), position)); }
 
     /// <summary>Lifts a finger; TimeHeldDown is the simulated time since it went down.</summary>
     public static void SimulateFingerUp(int finger)
@@ -97,14 +93,6 @@ public class FingerGestures : MonoBehaviour
 
     // The gestures below press, move and lift their fingers within the one call (no frame passes), and
     // inject only the Ended touches into Input. To spread a gesture over frames, use the calls above.
-
-    /// <summary>Finger down and up on the spot: FingerDown, hover Enter, FingerUp (TimeHeldDown 0), hover Exit, Tap.</summary>
-    public static void SimulateTap(GameObject selection, Vector2 position)
-    {
-        _batch++;
-        try { SimulateFingerUp(SimulateFingerDown(selection, position)); }
-        finally { _batch--; }
-    }
 
     /// <summary>One finger from start (default: the screen centre) moved by delta pixels and lifted: FingerDown,
     /// drag Started and Updated (DeltaMove = delta), FingerUp, drag Ended. Selection stays under the finger.</summary>

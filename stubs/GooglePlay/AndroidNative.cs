@@ -72,8 +72,6 @@ public static class AndroidNativePopups
         public string Title { get; private set; }
         public string Message { get; private set; }
         public IReadOnlyList<string> Buttons { get; private set; }
-        /// <summary>The words Answer takes for this pop-up.</summary>
-        public IEnumerable<string> Answers { get { return _answers.Keys; } }
 
         public override string ToString()
         {

@@ -19,7 +19,6 @@ public class GooglePlayConnectionResult
     internal GooglePlayConnectionResult(GP_GamesStatusCodes code) { this.code = code; }
 
     public GP_GamesStatusCodes code { get; private set; }
-    public bool IsSuccess { get { return code == GP_GamesStatusCodes.STATUS_OK; } }
 }
 
 /// <summary>The signed-in player: the name comes from GAME_PLAYER_NAME (default "Player"), the id is "g_" + the name.</summary>

@@ -3,9 +3,9 @@ using UnityEngine;
 
 public class MediaPlayerCtrl : MonoBehaviour
 {
-    public enum MEDIA_PLAYER_STATE { NOT_READY, READY, END, PLAYING, PAUSED, STOPPED, ERROR }
+    public enum MEDIA_PLAYER_STATE { NOT_READY, READY, END, PLAYING, ERROR = 6 }
 
-    public enum MEDIA_SCALE { SCALE_X_TO_Y, SCALE_X_TO_Z, SCALE_Y_TO_X, SCALE_Y_TO_Z, SCALE_Z_TO_X, SCALE_Z_TO_Y, SCALE_X_TO_Y_2 }
+    public enum MEDIA_SCALE { SCALE_X_TO_Y }
 
     public delegate void VideoEnd();
 

@@ -35,8 +35,6 @@ public class EventDelegate
         this.methodName = methodName;
     }
 
-    public bool isValid { get { return _callback != null || (target != null && !string.IsNullOrEmpty(methodName)); } }
-
     public bool Execute()
     {
         if (_callback != null)
@@ -70,16 +68,8 @@ public class EventDelegate
         return added;
     }
 
-    public static void Add(List<EventDelegate> list, EventDelegate ev)
-    {
-        if (list == null || ev == null || list.Contains(ev)) return;
-        list.Add(ev);
-    }
-
     public static bool Remove(List<EventDelegate> list, Callback callback)
     {
         return list != null && list.RemoveAll(del => del != null && del.Matches(callback)) > 0;
     }
-
-    public static bool Remove(List<EventDelegate> list, EventDelegate ev) { return list != null && list.Remove(ev); }
 }

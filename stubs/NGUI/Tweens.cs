@@ -18,8 +18,6 @@ public abstract class UITweener : MonoBehaviour
     bool _begun;
     float _startTime;
 
-    public float tweenFactor { get { return _factor; } set { _factor = Mathf.Clamp01(value); } }
-
     float AmountPerDelta { get { return (duration > 0f ? 1f / duration : 1000f) * _direction; } }
 
     void Update()
@@ -70,13 +68,6 @@ public abstract class UITweener : MonoBehaviour
     {
         _direction = forward ? 1f : -1f;
         enabled = true;
-    }
-
-    public void ResetToBeginning()
-    {
-        _begun = false;
-        _factor = _direction < 0f ? 1f : 0f;
-        Sample(_factor, false);
     }
 
     /// <summary>The tween of type T on go (added if missing), set to play once from its start over duration.</summary>

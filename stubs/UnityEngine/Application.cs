@@ -7,17 +7,15 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer }
+    public enum RuntimePlatform { IPhonePlayer = 4, Android }
 
-    public enum SystemLanguage { English, German, Norwegian, French, Spanish, Unknown }
+    public enum SystemLanguage { English, German, Norwegian }
 
     public static class Application
     {
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static string loadedLevelName { get; internal set; }
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return true; } }
         public static string OpenedURL { get; private set; }
 
         /// <summary>Where PlayerPrefs live: the folder the GAME_DATA_DIR environment variable names, else one in the user's home.</summary>
@@ -100,9 +98,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Set(key, value); }
         public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value); }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
 
         public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Values)); }
     }
@@ -112,9 +107,7 @@ namespace UnityEngine
         public static bool isDebugBuild { get { return true; } }
 
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
 
         public static void LogError(object message)
         {
@@ -124,12 +117,10 @@ namespace UnityEngine
 
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { LogError(exception); }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
     }
 
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
+    public enum ScreenOrientation { LandscapeLeft = 3, LandscapeRight, AutoRotation }
 
     public static class SleepTimeout
     {
@@ -166,7 +157,7 @@ namespace UnityEngine
         public static void StopActivityIndicator() { ActivityIndicatorShown = false; }
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved, Ended = 3 }
 
     public struct Touch
     {
@@ -188,7 +179,6 @@ namespace UnityEngine
         public static Touch GetTouch(int index) { return _touches[index]; }
         public static bool anyKey { get { return _anyKey || _touches.Count > 0; } }
         public static bool anyKeyDown { get { return anyKey; } }
-        public static Vector3 mousePosition { get; set; }
 
         /// <summary>Host only: a touch (or key press when touch is null) seen during the next frame.</summary>
         public static void Inject(Touch? touch)

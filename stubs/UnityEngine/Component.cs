@@ -13,32 +13,19 @@ namespace UnityEngine
         public GameObject gameObject { get { return _gameObject; } }
         public Transform transform { get { return _gameObject?.transform; } }
         public override string name { get { return _gameObject?.name; } set { if (_gameObject != null) _gameObject.name = value; } }
-        public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
 
         public Renderer renderer { get { return _gameObject.renderer; } }
         public Collider collider { get { return _gameObject.collider; } }
         public Camera camera { get { return _gameObject.camera; } }
-        public AudioSource audio { get { return _gameObject.audio; } }
-        public Animator animator { get { return _gameObject.animator; } }
 
         public bool CompareTag(string t) { return _gameObject.CompareTag(t); }
 
-        public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-        public Component GetComponent(string type) { return _gameObject.GetComponent(type); }
-        public Component[] GetComponents(Type type) { return _gameObject.GetComponents(type); }
         public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
-        public Component GetComponentInChildren(Type type) { return _gameObject.GetComponentInChildren(type); }
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return _gameObject.GetComponentsInChildren(type, includeInactive); }
         public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
-
-        public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { _gameObject.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { _gameObject.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _gameObject.BroadcastMessage(methodName, value, options); }
     }
 
     public class Behaviour : Component
@@ -64,8 +51,6 @@ namespace UnityEngine
         internal bool _started;
         internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             var co = new Coroutine(this, routine);
@@ -74,43 +59,13 @@ namespace UnityEngine
             return co;
         }
 
-        public Coroutine StartCoroutine(string methodName, object value = null)
-        {
-            var m = Messages.Find(GetType(), methodName);
-            var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-            return StartCoroutine(routine);
-        }
-
         public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var co in _coroutines.ToArray()) if (co.Routine == routine) co.Stop();
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (var co in _coroutines.ToArray()) if (co.MethodName == methodName) co.Stop();
-        }
 
         public void StopAllCoroutines()
         {
             foreach (var co in _coroutines.ToArray()) co.Stop();
             _coroutines.Clear();
         }
-
-        public void Invoke(string methodName, float time)
-        {
-            StartCoroutine(InvokeRoutine(methodName, time));
-        }
-
-        IEnumerator InvokeRoutine(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Messages.Invoke(this, methodName);
-        }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class YieldInstruction { }
@@ -128,16 +83,12 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     /// <summary>A running coroutine: an iterator stepped by the engine according to what it yields.</summary>
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour Owner;
-        internal readonly IEnumerator Routine;
-        internal readonly string MethodName;
         readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         internal object Waiting;
         internal float ResumeTime;
@@ -147,10 +98,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             Owner = owner;
-            Routine = routine;
-            MethodName = routine?.GetType().Name;
-            if (MethodName != null && MethodName.StartsWith("<") && MethodName.Contains(">"))
-                MethodName = MethodName.Substring(1, MethodName.IndexOf('>') - 1);
             _stack.Push(routine);
             Engine.AddCoroutine(this);
         }

@@ -32,8 +32,6 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action builder) { _sceneBuilders[name] = builder; }
 
-        public static bool HasScene(string name) { return _sceneBuilders.ContainsKey(name); }
-
         /// <summary>Loads a level now, as if the frame that asked for it had ended.</summary>
         public static void LoadLevelNow(string name, bool additive = false)
         {
@@ -317,9 +315,7 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float realtimeSinceStartup { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float fixedDeltaTime { get; set; } = Engine.FrameStep;
         public static int frameCount { get { return Engine.FrameCount; } }
-        public static float timeSinceLevelLoad { get { return time; } }
 
         internal static void Reset()
         {

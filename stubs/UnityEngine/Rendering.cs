@@ -29,7 +29,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; internal set; } = "";
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
         public TextAsset() { }
         public TextAsset(string text) { this.text = text; }
     }
@@ -51,15 +50,9 @@ namespace UnityEngine
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
 
-    public class Sprite : Object
-    {
-        public Texture2D texture { get; set; }
-    }
+    public class Sprite : Object { }
 
-    public class AudioClip : Object
-    {
-        public float length { get; set; } = 1f;
-    }
+    public class AudioClip : Object { }
 
     public class Material : Object
     {
@@ -89,7 +82,6 @@ namespace UnityEngine
         Material _material;
         public bool enabled { get; set; } = true;
         public bool castShadows { get; set; } = true;
-        public bool receiveShadows { get; set; } = true;
         public Material sharedMaterial { get; set; }
 
         /// <summary>The renderer's own copy of its material, made on first use as Unity does.</summary>
@@ -100,7 +92,6 @@ namespace UnityEngine
         }
 
         public Material[] materials { get { return new[] { material }; } set { material = value.FirstOrDefault(); } }
-        public Material[] sharedMaterials { get { return materials; } }
     }
 
     public class MeshRenderer : Renderer { }
@@ -124,23 +115,17 @@ namespace UnityEngine
         public void SetInteger(string name, int value) { _parameters[name] = value; }
     }
 
-    public class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-    }
+    public class AudioListener : Behaviour { }
 
     public class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; }
         public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
     }
 
     public struct LayerMask
@@ -152,7 +137,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) { return mask.value; }
         public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
         public static int NameToLayer(string layerName) { return Array.IndexOf(_layers, layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < _layers.Length ? _layers[layer] : ""; }
     }
 
     public class Collider : Component
@@ -160,7 +144,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
-        public bool isTrigger { get; set; }
 
         public Bounds bounds
         {
@@ -271,8 +254,6 @@ namespace UnityEngine
         {
             get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera")); }
         }
-
-        public static Camera[] allCameras { get { return FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
 
         float Aspect { get { return (float)Screen.width / Screen.height; } }
 

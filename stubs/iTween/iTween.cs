@@ -38,19 +38,11 @@ public class iTween : MonoBehaviour
 
     public static void MoveTo(GameObject target, Hashtable args) { Launch(target, Kind.MoveTo, args); }
 
-    public static void ScaleTo(GameObject target, Hashtable args) { Launch(target, Kind.ScaleTo, args); }
-
     public static void ScaleTo(GameObject target, Vector3 scale, float time) { Launch(target, Kind.ScaleTo, Hash("scale", scale, "time", time)); }
-
-    public static void PunchPosition(GameObject target, Hashtable args) { Launch(target, Kind.PunchPosition, args); }
 
     public static void PunchPosition(GameObject target, Vector3 amount, float time) { Launch(target, Kind.PunchPosition, Hash("amount", amount, "time", time)); }
 
-    public static void PunchRotation(GameObject target, Hashtable args) { Launch(target, Kind.PunchRotation, args); }
-
     public static void PunchRotation(GameObject target, Vector3 amount, float time) { Launch(target, Kind.PunchRotation, Hash("amount", amount, "time", time)); }
-
-    public static void PunchScale(GameObject target, Hashtable args) { Launch(target, Kind.PunchScale, args); }
 
     public static void PunchScale(GameObject target, Vector3 amount, float time) { Launch(target, Kind.PunchScale, Hash("amount", amount, "time", time)); }
 
