@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>The campaign map and the video loader that plays a stage's intro and the winner's outro.</summary>
@@ -40,10 +41,39 @@ public static partial class Scenes
         panel.NameLabel = Kit.Label(panel.gameObject, "Name");
         panel.WarlordLabel = Kit.Label(panel.gameObject, "Warlord");
         panel.PrologueLabel = Kit.Label(panel.gameObject, "Prologue");
-        panel.StarsLabel = Kit.Label(panel.gameObject, "Goals");
+        panel.StarSystem = StarSystem(panel.gameObject);
         Kit.Button(panel.gameObject, "StartBattle", "Start", map, "StartGame");
         Kit.Button(panel.gameObject, "ClosePanel", "Close", panel, "Hide");
         map.CampaignNodeInfoPanel = panel;
+    }
+
+    /// <summary>A star each: its sprite, with its condition label and its list of competitions under it.</summary>
+    static GUIStarSystem StarSystem(GameObject parent)
+    {
+        var stars = Kit.Child(parent, "Goals").AddComponent<GUIStarSystem>();
+        stars.gameObject.AddComponent<UITable>();
+        stars.AchievedStarSprite = new Sprite { name = "achieved" };
+        stars.UnachievedStarSprite = new Sprite { name = "not achieved" };
+        stars.Stars = new UI2DSprite[3];
+        stars.Labels = new UILabel[3];
+        stars.CompetitionInfos = new TUIList[3];
+        for (int i = 0; i < 3; i++)
+        {
+            stars.Stars[i] = Kit.Add<UI2DSprite>(stars.gameObject, "Star" + (i + 1));
+            stars.Labels[i] = Kit.Label(stars.Stars[i].gameObject, "Condition");
+            stars.CompetitionInfos[i] = List(stars.Stars[i].gameObject, "Competitions", CompetitionInfo);
+        }
+        return stars;
+    }
+
+    static TUIListItem CompetitionInfo(GameObject table)
+    {
+        var item = Kit.Child(table, "Competition").AddComponent<GUICompetitionInfoListItem>();
+        // The item's labels are private serialized fields, which a scene file sets.
+        var fields = BindingFlags.Instance | BindingFlags.NonPublic;
+        typeof(GUICompetitionInfoListItem).GetField("_drawDateLabel", fields).SetValue(item, Kit.Label(item.gameObject, "DrawDate"));
+        typeof(GUICompetitionInfoListItem).GetField("_prizeInfoLabel", fields).SetValue(item, Kit.Label(item.gameObject, "Prize"));
+        return item;
     }
 
     static void LoaderVideo()

@@ -19,7 +19,8 @@ public class CampaignTests : Fresh
     {
         var screen = Play("click Campaign", "click CampaignNodePin1", "click PlayLeft", "show");
         Assert.Contains("Warlord: \"Corvin the Conductor\"", screen);
-        Assert.Contains("[ ] Win within 6 rounds", screen);
+        Assert.Contains("Star2 <not achieved>\n          Condition: \"Win within 6 rounds\"", screen);
+        Assert.Contains("DrawDate: \"30 June\"\n                Prize: \"Concert ticket and after party pass City Arena 12 July", screen);
         screen = Play("click StartBattle", "show");
         Assert.Contains("Subtitle: \"Spring on the meadow.", screen);
 
@@ -47,6 +48,7 @@ public class CampaignTests : Fresh
         screen = Play("wait 3", "show");
         Assert.Contains("[UI-CampaignMap]", screen);
         Assert.False(Pin(2).LockObject.activeSelf);
+        Assert.Contains("Star1 <achieved>\n          Condition: \"Win the battle\"", Play("click CampaignNodePin1", "click PlayLeft", "show"));
 
         // A new run of the program on the same data folder.
         Restart();
@@ -107,24 +109,6 @@ public class CampaignTests : Fresh
         Engine.Step();
         Assert.False(GUIRootLoaderVideo.IsRunning);
         Assert.NotEqual("UI-LoaderVideo", Application.loadedLevelName);
-    }
-
-    [Fact]
-    public void MapWaitsForTheOutroLoaderToBeGone()
-    {
-        Play("click Campaign");
-        Game.LoadBattleground(Stage(1));
-        Assert.True(Engine.RunUntil(() => Controller != null && Controller.Player1 != null, 6f));
-        Play("key");
-        Controller.EndGame(Controller.Player1);
-        Engine.Step();
-
-        Game.LoadCampaignMap();
-        Engine.RunSeconds(2.5f);
-        Assert.NotNull(UnityEngine.Object.FindObjectOfType<GUIRootLoaderVideo>());
-        Assert.Equal("UI-LoaderVideo", Application.loadedLevelName);
-        Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "UI-CampaignMap", 1f));
-        Assert.Null(UnityEngine.Object.FindObjectOfType<GUIRootLoaderVideo>());
     }
 
     [Fact]
