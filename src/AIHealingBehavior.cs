@@ -7,15 +7,8 @@ using UnityEngine;
 /// Lets a healer heal a hurt unit of its own side: builds one AIAttackAction per healer and hurt
 /// unit (a healer's attack heals), scores it and returns the highest-weighted one, or null.
 /// </summary>
-public class AIHealingBehavior : AIBehavior
+public class AIHealingBehavior : AIScoringBehavior
 {
-    public Priority SurvivalRate = Priority.Medium;
-
-    /// <summary>
-    /// Zero or less means no cap; raven power still bounds the cost.
-    /// </summary>
-    public int MaxCost;
-
     /// <summary>
     /// Only units missing at least this many hitpoints are healed.
     /// </summary>
@@ -63,16 +56,11 @@ public class AIHealingBehavior : AIBehavior
                 if (fromNode == null)
                     continue;
 
-                int cost = healer.GetAttackCost(unit.Node, fromNode);
-                if ((MaxCost > 0 && cost > MaxCost) || cost > RavenPower)
-                    continue;
-
                 // A healer that would die on the way never goes; one that would die standing
                 // there goes only when survival does not matter most.
-                if (fromNode != healer.Node && GetMoveDamage(healer, fromNode) >= healer.Hitpoints)
-                    continue;
+                int cost = healer.GetAttackCost(unit.Node, fromNode);
                 bool death = danger >= healer.Hitpoints;
-                if (death && SurvivalRate == Priority.High)
+                if (!CanGo(healer, fromNode, cost) || (death && SurvivalRate == Priority.High))
                     continue;
 
                 int maxHitpoints = GetMaxHitpoints(unit);
@@ -98,9 +86,7 @@ public class AIHealingBehavior : AIBehavior
             }
         }
 
-        return actions.Count != 0
-            ? actions.OrderByDescending(a => a.Weight).FirstOrDefault()
-            : null;
+        return actions.OrderByDescending(a => a.Weight).FirstOrDefault();
     }
 
     /// <summary>
@@ -122,9 +108,7 @@ public class AIHealingBehavior : AIBehavior
             if (node.IsOccupied && node != healer.Node)
                 continue;
 
-            int nodeDanger = GetTileNodeDamage(node, SurvivalRate);
-            if (node != healer.Node)
-                nodeDanger += GetMoveDamage(healer, node);
+            int nodeDanger = GetDanger(healer, node);
             int distance = healer.TileCountTo(node);
 
             if (nodeDanger < danger || (nodeDanger == danger && distance < bestDistance))

@@ -9,33 +9,22 @@ using UnityEngine;
 /// move tile against staying put and returns the move that gains the most, or null when no move
 /// is better.
 /// </summary>
-public class AIMovementBehavior : AIBehavior
+public class AIMovementBehavior : AIScoringBehavior
 {
     public enum MovementMode
     {
         /// <summary>Weighs targets, resources and safety together.</summary>
         Default,
-        /// <summary>Only the targets count (and not dying).</summary>
-        Advance,
         /// <summary>Only the resource tiles count (and not dying).</summary>
-        CaptureResources,
-        /// <summary>Only safety counts.</summary>
-        Retreat
+        CaptureResources
     }
 
     public MovementMode Mode;
-
-    public Priority SurvivalRate = Priority.Medium;
 
     /// <summary>
     /// Bit mask over UnitType values; only creatures whose type bit is set are moved.
     /// </summary>
     public int MovableCreatures = 255;
-
-    /// <summary>
-    /// Zero or less means no cap; raven power still bounds the cost.
-    /// </summary>
-    public int MaxCost;
 
     public float TargetWeight = 33.33f;
     public float ResourceWeight = 33.33f;
@@ -60,23 +49,15 @@ public class AIMovementBehavior : AIBehavior
         AIMoveAction best = null;
         foreach (var creature in creatures)
         {
-            float stay = GetNodeScore(creature, creature.Node, 0, 0);
+            float stay = GetNodeScore(creature, creature.Node, 0);
 
             foreach (var node in creature.MoveNodes)
             {
-                if (node.IsOccupied)
-                    continue;
-
                 int cost = creature.GetMoveCost(node);
-                if ((MaxCost > 0 && cost > MaxCost) || cost > RavenPower)
+                if (node.IsOccupied || !CanGo(creature, node, cost))
                     continue;
 
-                // Walking over rune effects that already kill it rules the tile out.
-                int moveDamage = GetMoveDamage(creature, node);
-                if (moveDamage >= creature.Hitpoints)
-                    continue;
-
-                int gain = Mathf.RoundToInt(GetNodeScore(creature, node, moveDamage, cost) - stay);
+                int gain = Mathf.RoundToInt(GetNodeScore(creature, node, cost) - stay);
                 if (gain <= 0 || (best != null && gain <= best.Weight))
                     continue;
 
@@ -89,25 +70,19 @@ public class AIMovementBehavior : AIBehavior
 
     /// <summary>
     /// How good a tile is for the creature at the end of this turn, in weight points; staying put
-    /// is scored with no move damage and no cost.
+    /// costs nothing.
     /// </summary>
-    private float GetNodeScore(Creature creature, TileNode node, int moveDamage, int cost)
+    private float GetNodeScore(Creature creature, TileNode node, int cost)
     {
-        bool countTargets = Mode == MovementMode.Default || Mode == MovementMode.Advance;
-        bool countResources = Mode == MovementMode.Default || Mode == MovementMode.CaptureResources;
-        bool countSafety = Mode == MovementMode.Default || Mode == MovementMode.Retreat;
-
-        int damage = moveDamage + GetTileNodeDamage(node, SurvivalRate);
-        bool death = damage >= creature.Hitpoints;
+        int damage = GetDanger(creature, node);
 
         float score = 0f;
-        if (countTargets)
-            score += GetTargetScore(creature, node) * TargetWeight;
-        if (countResources && node.IsResourceTile() && node.ControlledByPlayer != Player)
+        if (Mode == MovementMode.Default)
+            score += GetTargetScore(creature, node) * TargetWeight
+                     + (1f - Mathf.Clamp01((float)damage / creature.Hitpoints)) * SafetyWeight;
+        if (node.IsResourceTile() && node.ControlledByPlayer != Player)
             score += ResourceWeight;
-        if (countSafety)
-            score += (1f - Mathf.Clamp01((float)damage / creature.Hitpoints)) * SafetyWeight;
-        if (death)
+        if (damage >= creature.Hitpoints)
             score -= DeathWeight;
         score -= (float)cost / RavenPower * CostWeight;
         return score;

@@ -10,19 +10,10 @@ using UnityEngine;
 /// </summary>
 public class AIPlayer : GamePlayer
 {
-    /// <summary>
-    /// The tree used in custom games and for campaign nodes that name none.
-    /// </summary>
-    public const string DEFAULT_BEHAVIOR_TREE = "AI/Default";
-
     public override bool IsHumanPlayer
     {
         get { return false; }
     }
-
-    public AIBehaviorTree BehaviorTree { get; private set; }
-
-    public bool IsThinking { get; private set; }
 
     public override void OnTurnStarted()
     {
@@ -37,10 +28,10 @@ public class AIPlayer : GamePlayer
         if (controller == null || controller.IsGameEnded)
             return;
 
-        StopTurn();
-        IsThinking = true;
+        // Every coroutine of this player belongs to the turn: the tree runs its behaviours and
+        // actions on this object.
+        StopAllCoroutines();
         StartCoroutine(PlayTurnRoutine(controller));
-        StartCoroutine(WatchGameEndRoutine(controller));
     }
 
     private IEnumerator PlayTurnRoutine(GameController controller)
@@ -52,40 +43,18 @@ public class AIPlayer : GamePlayer
             yield return null;
         yield return new WaitForSeconds(Game.AIWaitTime);
 
-        BehaviorTree = CreateBehaviorTree(controller);
-        if (BehaviorTree != null)
+        var tree = CreateBehaviorTree(controller);
+        if (tree != null)
         {
             // Run apart, so an error inside the tree ends only the tree and the turn still ends.
-            yield return StartCoroutine(BehaviorTree.Apply());
+            yield return StartCoroutine(tree.Apply());
         }
 
         while (controller.IsGamePaused || controller.IsActionsRunning())
             yield return null;
 
-        IsThinking = false;
         if (!controller.IsGameEnded && controller.CurrentPlayer == this)
             controller.EndTurn();
-    }
-
-    private IEnumerator WatchGameEndRoutine(GameController controller)
-    {
-        while (IsThinking)
-        {
-            if (controller == null || controller.IsGameEnded)
-            {
-                StopTurn();
-                yield break;
-            }
-            yield return null;
-        }
-    }
-
-    private void StopTurn()
-    {
-        // Every coroutine of this player belongs to the turn: the tree runs its behaviours and
-        // actions on this object.
-        StopAllCoroutines();
-        IsThinking = false;
     }
 
     private AIBehaviorTree CreateBehaviorTree(GameController controller)
@@ -100,7 +69,7 @@ public class AIPlayer : GamePlayer
         }
 
         if (tree == null)
-            tree = LoadBehaviorTree(Resources.Load(DEFAULT_BEHAVIOR_TREE, typeof(TextAsset)) as TextAsset);
+            tree = LoadBehaviorTree(Resources.Load("AI/Default", typeof(TextAsset)) as TextAsset);
 
         if (tree == null)
         {

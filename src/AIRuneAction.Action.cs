@@ -1,5 +1,4 @@
 using System.Collections;
-using UnityEngine;
 
 /// <summary>
 /// Casts one of the player's runes on a tile and waits until the cast has ended. (AIRuneAction.cs
@@ -7,11 +6,6 @@ using UnityEngine;
 /// </summary>
 public class AIRuneAction : AIAction
 {
-    /// <summary>
-    /// Gives up waiting for a cast that never ends after this many seconds.
-    /// </summary>
-    public const float MAX_CAST_TIME = 10f;
-
     public AIRuneAction(Rune rune, TileNode node) : base(AIActionType.Rune)
     {
         Rune = rune;
@@ -38,12 +32,7 @@ public class AIRuneAction : AIAction
 
         Rune.Cast(Node);
 
-        var time = Time.realtimeSinceStartup;
         while (Rune != null && Rune.IsCasting)
-        {
-            if (Time.realtimeSinceStartup - time > MAX_CAST_TIME)
-                yield break;
             yield return null;
-        }
     }
 }

@@ -15,11 +15,8 @@ public class GUICampaignNode : MonoBehaviour
     public UILabel Player1Label;
     public UILabel Player2Label;
 
-    public CampaignNode Node { get; private set; }
-
     public void SetCampaignNode(CampaignNode node)
     {
-        Node = node;
         if (node == null) return;
 
         transform.localPosition = new Vector3(node.MapPosition.x, node.MapPosition.y, transform.localPosition.z);

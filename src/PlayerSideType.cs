@@ -4,5 +4,4 @@
 public static class PlayerSideType
 {
     public const int LEFT = 1;
-    public const int RIGHT = 2;
 }

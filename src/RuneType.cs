@@ -14,9 +14,5 @@ namespace Common.Enums
         /// The tutorial player's rune, cast on the opponent's creature.
         /// </summary>
         public const int Jump = 2;
-        /// <summary>
-        /// A creature under this rune cannot be targeted by healers (Creature.CanTarget tests 7).
-        /// </summary>
-        public const int Curse = 7;
     }
 }

@@ -33,7 +33,6 @@ public class TileNode : MonoBehaviour
 
     public GamePlayer ControlledByPlayer { get; set; }
     public RuneEffect RuneEffect { get; set; }
-    public bool IsHovered { get; private set; }
 
     public bool IsOccupied
     {
@@ -148,7 +147,6 @@ public class TileNode : MonoBehaviour
 
     public void OnHover(bool isOver)
     {
-        IsHovered = isOver;
         if (Marker != null)
             Marker.transform.localScale = Vector3.one * (isOver ? 1.2f : 1f);
     }

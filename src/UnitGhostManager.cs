@@ -19,11 +19,6 @@ public class UnitGhostManager : MonoBehaviour
         }
     }
 
-    public IEnumerable<GameObject> Ghosts
-    {
-        get { return _ghosts.Values; }
-    }
-
     public void ShowGhost(Creature creature, TileNode node)
     {
         if (creature == null || node == null)

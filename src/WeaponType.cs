@@ -3,9 +3,5 @@
 /// </summary>
 public enum WeaponType
 {
-    None,
-    Blade,
-    Blunt,
-    Projectile,
-    Magic
+    None
 }

@@ -140,13 +140,12 @@ public class AIRulesTests : BoardTestBase
         Place("Painter", P1, 23);
         Think();
         // For the Guitarist the resource tile one step ahead beats the one three steps ahead (cost); the Painter
-        // already stands on one, so moving to another only costs. Nothing threatens, so retreating gains nothing.
+        // already stands on one, so moving to another only costs.
         var walker = Place("Guitarist", P1, 18);
         var move = Apply<AIMoveAction>(new AIMovementBehavior { Mode = AIMovementBehavior.MovementMode.CaptureResources });
         Assert.Equal(32, move.Weight);
         Assert.Same(walker, move.Creature);
         Assert.Same(Tile(25), move.TargetNode);
-        Assert.Null(new AIMovementBehavior { Mode = AIMovementBehavior.MovementMode.Retreat }.Apply());
         Run(move.Apply());
         Assert.Same(Tile(25), walker.Node);
     }

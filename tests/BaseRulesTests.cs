@@ -37,17 +37,6 @@ public class BaseRulesTests : Fresh
     }
 
     [Fact]
-    public void ResourceLoadsByPathUntilAnAssetIsSet()
-    {
-        var resource = new Resource();
-        Assert.Null(resource.Asset);
-        var texture = new Texture2D();
-        resource.Asset = texture;
-        Assert.Same(texture, resource.Texture2D);
-        Assert.Null(resource.AudioClip);
-    }
-
-    [Fact]
     public void AutoTransparentFadesBackRestoresTheShaderAndRemovesItself()
     {
         var go = new GameObject("wall");

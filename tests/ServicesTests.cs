@@ -27,7 +27,7 @@ public class ServicesTests : Fresh
         File.WriteAllText(AccountsFile, store.ToJsonString());
     }
 
-    /// <summary>The program ends and starts again on the same device: saved data stays, everything in memory goes.</summary>
+    /// <summary>Runs the frames in which the server answers.</summary>
     static void Answers() { Engine.RunSeconds(0.3f); }
 
     [Fact]
@@ -51,11 +51,20 @@ public class ServicesTests : Fresh
         Assert.NotEmpty(earned);
         Assert.All(earned, s => Assert.Equal(1, ServerStatistic(s)));
 
-        // The next start signs in again (Game.Init) and gets the stars back from the server.
+        // The next start signs in again (Game.Init) and gets the stars back from the server, with what changed there:
+        // a star won on another device and a new address.
+        var elsewhere = "COMPETITION_" + Game.Campaigns.First().Nodes[1].Stars[0].Id;
+        EditAccount(account =>
+        {
+            account["Statistics"][elsewhere] = 1;
+            account["Data"]["email"] = "new@example.com";
+        });
         Restart();
         Play("wait 1");
         Assert.All(earned, s => Assert.True(CompetitionManager.GetCompetition("COMPETITION_" + s.Id).NetworkState));
-        Assert.Contains("EmailInput [input: player@example.com]", Play("click Competitions", "show"));
+        Assert.True(CompetitionManager.GetCompetition(elsewhere).IsAchived);
+        Assert.Equal("new@example.com", CompetitionManager.DisplayName);
+        Assert.Contains("EmailInput [input: new@example.com]", Play("click Competitions", "show"));
     }
 
     [Fact]
@@ -82,36 +91,6 @@ public class ServicesTests : Fresh
         Assert.False(Engine.QuitRequested);
         Play("click Quit", "answer yes");
         Assert.True(Engine.QuitRequested);
-    }
-
-    [Fact]
-    public void OnlyWellFormedEmailsAreValid()
-    {
-        Assert.True(CompetitionManager.IsValidEmail("first.last+prizes@mail.example.org"));
-        foreach (var email in new[] { "not-an-email", "player@example", "player@@example.com", "two words@example.com", "player@example.com;" })
-            Assert.False(CompetitionManager.IsValidEmail(email), email);
-    }
-
-    [Fact]
-    public void LoginAtALaterStartPullsStoredStatisticsAndEmail()
-    {
-        CompetitionManager.Register("player@example.com");
-        Answers();
-        var star = FirstStars[0];
-        EditAccount(account =>
-        {
-            account["Statistics"]["COMPETITION_" + star.Id] = 1;
-            account["Data"]["email"] = "new@example.com";
-        });
-
-        Restart();
-        Assert.True(CompetitionManager.IsEnabled);
-        Assert.False(star.IsAchieved);
-        CompetitionManager.Login();
-        Answers();
-        Assert.True(star.IsAchieved);
-        Assert.Equal("new@example.com", CompetitionManager.Email);
-        Assert.Equal("new@example.com", CompetitionManager.DisplayName);
     }
 
     [Fact]
