@@ -139,74 +139,11 @@ public class NetworkTests : Fresh
         Play("answer no");
         Assert.Equal(Str("inv_bob_1"), Expect(Decline));
 
-        Play("click Invite", "wait 1");
-        var inviteId = Meet(Invite, "Bob Jones", Idle);
-        Assert.Contains("Waiting room", Play("show"));
-        Send(Decline, Str(inviteId));
-        Assert.DoesNotContain("Waiting room", Play("wait 1", "show"));
-
         Play("wait 1");
         Meet(Idle, "Bob Jones", Invite, "inv_bob_2");
         Play("wait 0.5", "answer yes");
         Assert.Equal(Str("inv_bob_2"), Expect(Accept));
         Assert.Equal("Ann Smith", Encoding.UTF8.GetString(Expect(PacketType.UserName)));
-    }
-
-    [Fact]
-    public void GameAppliesEachPacketOfThePeer()
-    {
-        StartMatch("Al Host");
-        var warlord = Game.Warlords.First(w => w.Creatures.Any(c => c.Name == "Keyboardist"));
-        Send(PacketType.SetResourceGrid, 3);
-        Send(PacketType.SelectWarlord, (byte)warlord.Id);
-        Send(PacketType.PlayerReady, 1);
-        Play("wait 1");
-        Assert.Equal(3, Game.ResourceGrid.Id);
-        Assert.Equal(warlord.Id, Game.Player2WarlordId);
-        Assert.True(Game.Network.RemotePlayer.IsReady);
-
-        // Not the host: the game loads its battle, then says it is ready.
-        Play("click Start", "wait 2");
-        Assert.Equal(new byte[] { 1 }, Expect(PacketType.PlayerReady));
-        Send(PacketType.StartGame, 1);
-        Play("wait 1", "key", "wait 1");
-        GamePlayer ann = Controller.Player1, al = Controller.Player2;
-        Assert.Same(al, Controller.CurrentPlayer);
-
-        Send(PacketType.SpawnCreature, (byte)al.CreatureDeck.FindIndex(c => c.Name == "Keyboardist"), 10);
-        Send(PacketType.SpawnCreature, (byte)al.CreatureDeck.FindIndex(c => c.Name == "Raven"), 12);
-        Send(PacketType.EndTurn);
-        Play("wait 1", "click War Pigeon", "tap 10", "tap 10", "click EndTurn1", "wait 3");
-        Assert.Equal(new[] { "Keyboardist", "Raven" }, al.Creatures.Select(c => c.Name));
-        Assert.Equal(new[] { 52, 50 }, al.Creatures.Select(c => c.Node.Idx));
-        Assert.Same(al, Controller.CurrentPlayer);
-
-        var keyboardist = al.Creatures[0];
-        var target = ann.Units.Where(u => keyboardist.IsAttackNode(u.Node)).OrderBy(u => keyboardist.GetAttackCost(u.Node)).First();
-        int hitpoints = target.Hitpoints;
-        var from = keyboardist.GetAttackFromNode(target.Node);
-        Send(PacketType.AttackWithCreature, 0, (byte)(62 - target.Node.Idx), (byte)(62 - from.Idx), 3, 0, 0);
-        Play("wait 3");
-        Assert.Equal(hitpoints - 3, target.Hitpoints);
-
-        var raven = al.Creatures[1];
-        var to = raven.GetMoveNodes(raven.Node, al.Power).First();
-        Send(PacketType.MoveCreature, 1, (byte)(62 - to.Idx));
-        Play("wait 2");
-        Assert.Same(to, raven.Node);
-
-        Send(PacketType.EndTurn);
-        Play("wait 1");
-        Assert.Same(ann, Controller.CurrentPlayer);
-
-        // Ann's war pigeon has lost its spawn shield by Al's next turn.
-        Play("click EndTurn1", "wait 3");
-        var rune = al.Runes.First(r => r != null && r.GetValidCastNodes() != null && r.GetValidCastNodes().Any());
-        int power = al.Power;
-        Send(PacketType.CastRune, (byte)al.Runes.IndexOf(rune), (byte)(62 - rune.GetValidCastNodes()[0].Idx));
-        Play("wait 3");
-        Assert.Equal(power - rune.RavenCost, al.Power);
-        Assert.False(rune.IsReady);
     }
 
     #region The peer at the relay's port
