@@ -900,9 +900,12 @@ public static class Game {
 
             case PacketType.CastRune:
                 var runeIndex = packet.ReadByte();
+                var runeId = packet.ReadByte();
                 var runePlayer = GetPlayer(packet.Sender);
                 if (runePlayer == null || !IsValidIndex(runePlayer.Runes, runeIndex))
                     break;
+                if (runePlayer.Runes[runeIndex].Id != runeId)
+                    Game.Controller.AddSpell(runePlayer, GetRune(runeId), runeIndex, true);
                 var rune = runePlayer.Runes[runeIndex];
                 TileNode runeNode = Map.GetFlippedNode(packet.ReadByte());
                 rune.Cast(runeNode);

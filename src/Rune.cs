@@ -131,8 +131,8 @@ public class Rune : MonoBehaviour
         }
 
         // Only the local caster sends the packet, so a remote cast replayed here is not echoed
-        // back. Both the rune index and the tile index go out as single bytes, so values above 255
-        // wrap.
+        // back. The rune index, the rune's Id (each copy draws its own runes) and the tile index
+        // go out as single bytes, so values above 255 wrap.
         if (Game.GameMode == GameMode.Multiplayer && Owner.IsLocalPlayer)
         {
             var index = Owner.Runes.IndexOf(this);
@@ -140,6 +140,7 @@ public class Rune : MonoBehaviour
             {
                 var packet = new GameNetworkPacket(PacketType.CastRune);
                 packet.Write((byte)index);
+                packet.Write((byte)Id);
                 packet.Write((byte)node.Idx);
                 Game.Network.Send(packet);
             }

@@ -67,7 +67,7 @@ public class NetworkTests : Fresh
         Assert.Contains("Player1Name: \"Ann Smith\"", screen);
         Assert.Contains("Player2Name: \"Bob Jones\"", screen);
         Assert.Equal(Game.ResourceGrid.Id, Expect(PacketType.SetResourceGrid)[0]);
-        var warlord = Game.Warlords.First(w => w.Id != Game.Player1WarlordId);
+        var warlord = Game.Warlords.First(w => w.Id != Game.Player1WarlordId && w.Runes.Any(r => r.Name == "Curse"));
         Send(PacketType.SelectWarlord, (byte)warlord.Id);
         Assert.Contains(warlord.Description, Play("wait 1", "show"));
 
@@ -93,6 +93,14 @@ public class NetworkTests : Fresh
         Play("wait 91");
         Expect(PacketType.EndTurn);
         Assert.Same(bob, Controller.CurrentPlayer);
+
+        // Bob casts Curse on Ann's creature from the slot where Ann's copy drew his other rune.
+        var curse = warlord.Runes.First(r => r.Name == "Curse");
+        var cursed = ann.Creatures[0];
+        int damage = cursed.MinDamage, power = bob.Power;
+        Send(PacketType.CastRune, (byte)bob.Runes.FindIndex(r => r.Id != curse.Id), (byte)curse.Id, 62 - 10);
+        Assert.Contains(", under Curse", Play("wait 3", "show"));
+        Assert.Equal((damage - 1, power - curse.RavenCost), (cursed.MinDamage, bob.Power));
 
         Send(Leave, new byte[0]);
         screen = Play("wait 1", "show");
