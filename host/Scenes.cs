@@ -68,9 +68,9 @@ public static partial class Scenes
         grid.NextButton = Kit.Button(grid.gameObject, "GridNext", "Next grid", (EventDelegate)null);
         grid.PreviousButton = Kit.Button(grid.gameObject, "GridPrevious", "Previous grid", (EventDelegate)null);
 
-        Kit.Button(setup, "Start", "Start", () => Game.LoadBattleground());
+        var start = Kit.Button(setup, "Start", "Start", () => Game.LoadBattleground());
         Kit.Button(setup, "Back", "Back", Game.LoadMenu);
-        setup.AddComponent<MultiplayerSetup>();
+        root.AddComponent<GUIRootMultiplayerSetup>().StartButton = start;
     }
 
     static void WarlordSelect(GameObject parent, int side)

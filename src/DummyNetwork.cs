@@ -17,6 +17,7 @@ public class DummyNetwork : IGameNetworkService
 
     public bool IsSignedIn { get { return false; } }
     public bool IsMatchHost { get { return false; } }
+    public bool IsAllPlayersReady { get { return false; } }
     public GameNetworkPlayer LocalPlayer { get { return _localPlayer; } }
     public GameNetworkPlayer RemotePlayer { get { return null; } }
 

@@ -18,6 +18,7 @@ public interface IGameNetworkService
 
     bool IsSignedIn { get; }
     bool IsMatchHost { get; }
+    bool IsAllPlayersReady { get; }
     GameNetworkPlayer LocalPlayer { get; }
     GameNetworkPlayer RemotePlayer { get; }
 
