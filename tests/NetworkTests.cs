@@ -123,11 +123,16 @@ public class NetworkTests : Fresh
     {
         foreach (var (major, minor, header) in new[] { (1, 1, "Update required"), (0, 9, "Version mismatch"), (1, 0, null) })
         {
-            var screen = StartMatch("Bob Jones", major, minor);
+            var screen = StartMatch(header == null ? "Al Host" : "Bob Jones", major, minor);
             if (header == null)
             {
                 Assert.Contains("[UI-CustomGame]", screen);
-                Assert.Equal("Bob Jones", Game.Network.RemotePlayer.UserName);
+                Assert.Equal("Al Host", Game.Network.RemotePlayer.UserName);
+                // Al hosts: once both are ready, this copy loads its battle, then says it is ready.
+                Send(PacketType.PlayerReady, 1);
+                Play("click Start", "wait 2");
+                Assert.Equal(new byte[] { 1 }, Expect(PacketType.PlayerReady));
+                Assert.Contains("[Battleground-", Play("show"));
                 continue;
             }
             Assert.Contains("[Android pop-up] " + header, screen);
