@@ -99,7 +99,10 @@ public static partial class Scenes
         ui.HeroSpell2Widget = (GUISpellWidget)SpellWidget(bottom);
         ui.HeroSpell2Widget.name = "Spell2";
         foreach (var spell in new[] { ui.HeroSpell1Widget, ui.HeroSpell2Widget })
+        {
+            spell.gameObject.AddComponent<BoxCollider>();
             spell.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(ui, "BTN_SelectSpellWidget"));
+        }
 
         var options = Kit.Child(root, "Options");
         ui.TweenOptions = Kit.Tween<TweenScale>(options);

@@ -53,6 +53,5 @@ public static partial class Scenes
         var player = Kit.Child(root, "VideoPlayer").AddComponent<GUIVideoPlayer>();
         player.VideoTexture = Kit.Texture(player.gameObject, "Video");
         player.SubtitleLabel = Kit.Label(player.gameObject, "Subtitle");
-        Kit.Label(root, "SkipHint", "Any key skips");
     }
 }

@@ -62,12 +62,12 @@ public class HostSession
                 return false;
             case "click":
                 var clicked = Find(arg);
-                if (clicked == null || !UICamera.HostClick(clicked)) _out.WriteLine("cannot click " + arg);
+                if (clicked == null || !CanBeHit(clicked) || !UICamera.HostClick(clicked)) _out.WriteLine("cannot click " + arg);
                 return true;
             case "tap":
             case "hold":
                 var target = Find(arg);
-                if (target == null) { _out.WriteLine("nothing to " + command + ": " + arg); return false; }
+                if (target == null || !CanBeHit(target)) { _out.WriteLine("nothing to " + command + ": " + arg); return false; }
                 Touch(target, command == "hold" ? HoldSeconds : 0f);
                 return true;
             case "drag":
@@ -113,6 +113,9 @@ public class HostSession
         Engine.Step();
         UICamera.HostTouchTarget = null;
     }
+
+    /// <summary>A touch cannot hit an object scaled to nothing, by itself or a parent (a hidden panel).</summary>
+    static bool CanBeHit(GameObject go) { return go.transform.lossyScale.sqrMagnitude >= 1e-4f; }
 
     static bool IsUI(GameObject go) { return go.GetComponentInParent<UIRoot>() != null; }
 

@@ -43,6 +43,7 @@ public class NetworkTests : Fresh
         _relay.Stop();
         Assert.Contains("DisplayName: \"Ann\"", Play("wait 1", "show"));
         Assert.Contains("DisplayName: \"[Sign in]\"", Play("click SignIn", "click SignOut", "wait 1", "show"));
+        Assert.Contains("cannot click Achievements", Play("click Achievements"));
         Assert.Contains("DisplayName: \"Ann\"", Play("click SignIn", "wait 1", "show"));
 
         // A hot-seat Propagandist hits three creatures side by side with one attack.

@@ -66,7 +66,11 @@ public class TutorialTests : Fresh
         Assert.Contains("Hand <tap hint>", screen);
         Assert.Empty(Controller.Player1.Creatures);
 
-        Play(Lessons.Skip(28).ToArray());
+        // Step 33 shows the spells, which stay locked until step 36 asks for them.
+        int spellsShown = System.Array.IndexOf(Lessons, "click Spell1") - 6;
+        Play(Lessons.Skip(28).Take(spellsShown - 28).ToArray());
+        Assert.Contains("cannot click Spell1", Play("click Spell1"));
+        Play(Lessons.Skip(spellsShown).ToArray());
         Assert.Equal(GameMode.CustomGame, Game.GameMode);
         Assert.Null(Object.FindObjectOfType<GUIRootTutorial>());
         Assert.Contains("A_NEW_BEGINNING", File.ReadAllText(Directory.GetFiles(DataDir, "achievements-*.txt").Single()));
