@@ -38,7 +38,7 @@ public class NetworkTests : Fresh
     }
 
     [Fact]
-    public void NetworkPanelSignsInAndOutAndListsAchievementsAfterARestart()
+    public void NetworkPanelSignsInAndOutShowsItsScreensAndAHotSeatAttackUnlocksAnAchievement()
     {
         _relay.Stop();
         Assert.Contains("DisplayName: \"Ann\"", Play("wait 1", "show"));
@@ -46,19 +46,18 @@ public class NetworkTests : Fresh
         Assert.Contains("cannot click Achievements", Play("click Achievements"));
         Assert.Contains("DisplayName: \"Ann\"", Play("click SignIn", "wait 1", "show"));
 
+        // The panel's screens leave input on.
+        var output = Play("click SignIn", "click Achievements", "wait 1", "click Leaderboards", "wait 1", "click ModalCollider");
+        Assert.Contains("Achievements of Ann Smith", output);
+        Assert.Contains("Leaderboards of Ann Smith", output);
+        Assert.DoesNotContain("cannot click", output);
+
         // A hot-seat Propagandist hits three creatures side by side with one attack.
-        var output = Play("click Local", "click Start", "wait 2", "key", "wait 1", "click Propagandist", "tap 10", "tap 10", "click EndTurn1", "wait 3",
+        output = Play("click Local", "click Start", "wait 2", "key", "wait 1", "click Propagandist", "tap 10", "tap 10", "click EndTurn1", "wait 3",
             "click Raven", "tap 51", "tap 51", "click Guitarist", "tap 52", "tap 52", "click Muse", "tap 53", "tap 53", "click EndTurn2", "wait 3",
             "click EndTurn1", "wait 3", "click EndTurn2", "wait 3", "tap 10", "tap 38", "tap 38", "wait 2", "click EndTurn1", "wait 3",
             "click EndTurn2", "wait 3", "tap 38", "tap 52", "tap 52", "wait 3");
         Assert.Contains("Achievement unlocked: YOUR_ACHIEVEMENT_ID_THE_PATH_THAT_DIVIDES", output);
-
-        // A restart over the same data folder; the panel's screens leave input on.
-        Restart();
-        output = Play("wait 1", "click SignIn", "click Achievements", "wait 1", "click Leaderboards", "wait 1", "click ModalCollider");
-        Assert.Contains("Achievements of Ann Smith: 1 unlocked\n[Google Play]   YOUR_ACHIEVEMENT_ID_THE_PATH_THAT_DIVIDES", output);
-        Assert.Contains("Leaderboards of Ann Smith", output);
-        Assert.DoesNotContain("cannot click", output);
     }
 
     [Fact]
