@@ -84,7 +84,7 @@ public class AIPlayer : GamePlayer
 
     private static AIBehaviorTree LoadBehaviorTree(TextAsset asset)
     {
-        if (asset == null || string.IsNullOrEmpty(asset.text) || asset.text.Trim().Length == 0)
+        if (asset == null || string.IsNullOrWhiteSpace(asset.text))
             return null;
 
         try

@@ -21,14 +21,11 @@ public class GUICampaignNodeInfoPanel : MonoBehaviour
         Node = node;
         if (node == null) return;
 
-        if (NameLabel != null) NameLabel.text = Localization.Get(node.Name);
-        if (PrologueLabel != null) PrologueLabel.text = string.IsNullOrEmpty(node.Prologue) ? string.Empty : Localization.Get(node.Prologue);
+        NameLabel.text = Localization.Get(node.Name);
+        PrologueLabel.text = string.IsNullOrEmpty(node.Prologue) ? string.Empty : Localization.Get(node.Prologue);
 
-        if (WarlordLabel != null)
-        {
-            var warlord = node.SelectedSide == 1 ? node.Player1 : node.Player2;
-            WarlordLabel.text = warlord != null ? Localization.Get(warlord.Name) : string.Empty;
-        }
+        var warlord = node.SelectedSide == 1 ? node.Player1 : node.Player2;
+        WarlordLabel.text = warlord != null ? Localization.Get(warlord.Name) : string.Empty;
 
         StarSystem.SetCampaignNode(node);
 

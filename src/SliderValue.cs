@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// Linked weights that add up to 100, as the behaviour editor shows them as sliders.
+/// The behaviour editor's linked weight sliders; the game itself reads none of them.
 /// </summary>
 [Serializable]
 public class SliderValue
