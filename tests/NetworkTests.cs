@@ -93,6 +93,7 @@ public class NetworkTests : Fresh
         Play("wait 91");
         Expect(PacketType.EndTurn);
         Assert.Same(bob, Controller.CurrentPlayer);
+        Assert.DoesNotContain("Spawn Shield", Play("show")); // Bob's shield ends as his turn comes back, as on his copy
 
         // Bob casts Curse on Ann's creature from the slot where Ann's copy drew his other rune.
         var curse = warlord.Runes.First(r => r.Name == "Curse");
@@ -111,10 +112,10 @@ public class NetworkTests : Fresh
     void BobSpawnsAndEndsTurn(int tile)
     {
         var bob = Controller.Player2;
+        // Both in one go, with no frame between them on this copy.
         Send(PacketType.SpawnCreature, 0, (byte)tile);
-        Assert.Contains(" " + (62 - tile) + "  " + bob.CreatureDeck[0].Name.Substring(0, 4) + "2", Play("wait 1", "show"));
         Send(PacketType.EndTurn);
-        Play("wait 1");
+        Assert.Contains(" " + (62 - tile) + "  " + bob.CreatureDeck[0].Name.Substring(0, 4) + "2", Play("wait 1", "show"));
         Assert.Same(Controller.Player1, Controller.CurrentPlayer);
     }
 

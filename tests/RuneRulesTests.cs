@@ -98,7 +98,7 @@ public class RuneRulesTests : BoardTestBase
         var own = Place("Painter", P1, 24);
         var enemy = Place("Judge", P2, 31);
         Cast(Strike, P1, 31);
-        Assert.InRange(enemy.Hitpoints, 9 - 4, 9 - 3);
+        Assert.Equal(9 - 3, enemy.Hitpoints);
         own.Damage(4);
         Cast(Mend, P1, 24);
         Assert.Equal(6, own.Hitpoints);
