@@ -460,7 +460,7 @@ public class AIAttackBehavior : AIBehavior
 
                 var isBackstab = false;
                 var bestNodeToAtteck = FindBestAttackFromNode(creature, target, ref isBackstab);
-                if (bestNodeToAtteck == null || HasFriendlyFire(creature, bestNodeToAtteck, target.Node))
+                if (bestNodeToAtteck == null || (bestNodeToAtteck.IsOccupied && bestNodeToAtteck != creature.Node) || HasFriendlyFire(creature, bestNodeToAtteck, target.Node))
                     continue;
 
                 int cost = creature.GetAttackCost(target.Node, bestNodeToAtteck);
@@ -614,7 +614,7 @@ public class AIAttackBehavior : AIBehavior
             foreach (var node in nodes)
             {
                 var unit = node.Units.FirstOrDefault() as GameUnit;
-                if (unit == null || unit.Owner == Player)
+                if (unit == null || unit.Owner == Player || unit.IsShielded)
                     continue;
 
                 // A stronghold killed by area damage counts as two kills.
@@ -712,10 +712,10 @@ public class AIAttackBehavior : AIBehavior
 
     private float GetDistanceFactor(TileNode node)
     {
-        // Example with nodesYCount 9: index 40 lies on line 4. For side 1 the zero line is 0,
-        // giving a factor of 1; for the other side it is 8, giving 1 - 4/7, about 0.43.
+        // Example with nodesXCount 7: index 40 lies on line 5. For side 1 the zero line is 0,
+        // giving 1 - 5/7, about 0.29; for the other side it is 8, giving 1 - 3/7, about 0.57.
         var playerZeroLine = Player.PlayerSide == 1 ? 0 : 8;
-        var curLine = node.Idx/node.MapNav.nodesYCount;
-        return 1 - Mathf.Clamp01((playerZeroLine - curLine) / 7.0f);
+        var curLine = node.Idx/node.MapNav.nodesXCount;
+        return 1 - Mathf.Clamp01(Mathf.Abs(playerZeroLine - curLine) / 7.0f);
     }
 }

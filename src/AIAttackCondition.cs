@@ -184,7 +184,7 @@ public class AIAttackCondition : AIBehaviorCondition
 					foreach (var node in AOENodes)
 					{
 						GameUnit unit = node.Units.FirstOrDefault() as GameUnit;
-						if (unit == null || unit.Owner == creature.Owner)
+						if (unit == null || unit.Owner == creature.Owner || unit.IsShielded)
 						{
 							continue;
 						}

@@ -375,10 +375,10 @@ public class AIBehavior
 			var attackNodes = enemy.AttackNodes;
 			foreach (var node in attackNodes)
 			{
-				// A further doubling when the enemy's own stronghold is in its attack nodes. break
+				// A further doubling when the player's stronghold is in its attack nodes. break
 				// keeps it to a single doubling.
 				Stronghold stronghold = node.Units.FirstOrDefault() as Stronghold;
-				if (stronghold != null && stronghold.Owner == Enemy)
+				if (stronghold != null && stronghold.Owner == Player)
 				{
 					attackPower *= 2;
 					break;

@@ -54,6 +54,7 @@ public class AIBehaviorTree
 		}
 	
         _data = AIBehaviorTreeData.Load(TreeData.text);
+        Finalize = Behaviors?.FirstOrDefault(b => b.BehaviorName == "Finalize");
 		return _data != null;
     }
 	

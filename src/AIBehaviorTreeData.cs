@@ -89,8 +89,14 @@ public class AIBehaviorTreeData
 	{
 		XmlSerializer serializer = new XmlSerializer(typeof(AIBehaviorTreeData), ExtraTypes);
 		FileStream stream = new FileStream(path, FileMode.Create);
-		serializer.Serialize(stream, this);	
-		stream.Close();
+		try
+		{
+			serializer.Serialize(stream, this);
+		}
+		finally
+		{
+			stream.Close();
+		}
 	}
 
 	/// <summary>

@@ -210,9 +210,8 @@ public class AIRuneBehavior : AIBehavior
 
 				var action = new AIRuneAction(rune, creature.Node);
 				action.Cost = rune.RavenCost;
-				// Integer division runs before the multiply, so the ratio is truncated: value 3 on
-				// 4 hitpoints gives 7 / 4 = 1, times Weight.
-				action.Weight = (rune.Value + creature.Hitpoints) / creature.Hitpoints * Weight;
+				// Value 3 on 4 hitpoints gives 7 / 4 = 1.75, times Weight.
+				action.Weight = (int)((float)(rune.Value + creature.Hitpoints) / creature.Hitpoints * Weight);
 				action.Weight += (int)((1f - (float)rune.RavenCost / RavenPower) * CostWeight);
 				actions.Add(action);
 			}

@@ -268,7 +268,8 @@ public class AISpawnBehavior : AIBehavior {
 
     /// <summary>
     /// Summons an assassin or warrior only; returns null when either card is missing from the deck,
-    /// when power is below the cheaper of the two, or when both are at their cap.
+    /// when power is below the cheaper of the two, when both are at their cap, or when the card that
+    /// power can pay for is at its cap.
     /// </summary>
     private AISpawnAction FindDefensiveMeasureAction() {
         List<TileNode> spawnTiles = AIBehavior.Player.GetSpawnNodes().Where(n => !n.IsOccupied).ToList();
@@ -307,6 +308,14 @@ public class AISpawnBehavior : AIBehavior {
             }
             else {
                 spawnCreature = assassinCreature;
+            }
+
+            // Power covers the cheaper card, so a card it cannot pay for gives way to the other one.
+            if (AIBehavior.Player.Power < spawnCreature.RavenCost) {
+                spawnCreature = spawnCreature == assassinCreature ? warriorCreature : assassinCreature;
+                if (AIBehavior.Creatures.Count(c => c.Type == spawnCreature.Type) >= GetMaximumAmount(spawnCreature.Type)) {
+                    return null;
+                }
             }
 
             return new AISpawnAction() {

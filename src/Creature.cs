@@ -605,9 +605,10 @@ public class Creature : GameUnit
 		}
 		int num = 0;
 		int moveCost = GetMoveCost(1);
-		// Adds tiles while the cumulative cost of one more tile still fits. Example: MoveCostMod 1
-		// and power 5 give range 2, since 3 tiles would cost 6.
-		while (ravenPower >= moveCost)
+		// Adds tiles while the cumulative cost of one more tile still fits, no further than the
+		// board is long (a zero MoveCostMod makes every tile free). Example: MoveCostMod 1 and power
+		// 5 give range 2, since 3 tiles would cost 6.
+		while (ravenPower >= moveCost && num < Mathf.Max(MapNav.nodesXCount, MapNav.nodesYCount))
 		{
 			num++;
 			moveCost = GetMoveCost(num + 1);

@@ -182,10 +182,11 @@ public class GameUnit : NaviUnit {
   #endregion
 
   /// <summary>
-  /// Moves the health label 25 units to the side toward the unit's forward direction.
+  /// Moves the health label 25 units to the side toward the unit's forward direction; a unit with
+  /// no owner has no forward direction and keeps its label where it is.
   /// </summary>
   public virtual void Reset() {
-    if (_health == null)
+    if (_health == null || Owner == null)
       return;
 
     // reset position
@@ -267,8 +268,8 @@ public class GameUnit : NaviUnit {
   }
 
   /// <summary>
-  /// Lerps from the start rotation over timeInSeconds; if the time is zero or less, no turn happens
-  /// and the rotation is left unchanged.
+  /// Lerps from the start rotation over timeInSeconds and ends on the target rotation; if the time
+  /// is zero or less, no turn happens and the rotation is left unchanged.
   /// </summary>
   private IEnumerator RotateRoutine(Quaternion rotation, float timeInSeconds, float delay) {
     IsRotating = true;
@@ -283,6 +284,8 @@ public class GameUnit : NaviUnit {
       turn -= Time.deltaTime;
       yield return null;
     }
+    if (timeInSeconds > 0)
+      transform.rotation = rotation;
 
     IsRotating = false;
   }

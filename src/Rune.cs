@@ -57,11 +57,12 @@ public class Rune : MonoBehaviour
     public int ValueMax;
     public bool RandomValue;
     /// <summary>
-    /// Holds the pre-spell value for SetAttributeTo so RemoveEffect can restore it; -1 means
-    /// nothing is held. Only one value is kept per rune instance.
+    /// Holds, per creature, the pre-spell values for SetAttributeTo (hitpoints, or minimum and
+    /// maximum damage) or the factor a Speed rune rolled, so RemoveEffect can restore them; a
+    /// creature missing here holds nothing.
     /// </summary>
     [HideInInspector]
-    public int CachedValue = -1;
+    public Dictionary<Creature, int[]> CachedValue = new Dictionary<Creature, int[]>();
     public GameObject CastEffect;
     public float CastEffectTime;
     public Vector3 CastEffectOffset = Vector3.up * 10;
@@ -75,8 +76,8 @@ public class Rune : MonoBehaviour
     public int Value
     {
         // The upper bound is inclusive: Random.Range on ints excludes the max, so ValueMin 2 and
-        // ValueMax 4 give 2, 3 or 4. Every read can roll again, so an apply and its later remove
-        // may use different numbers.
+        // ValueMax 4 give 2, 3 or 4. Every read can roll again; a Speed rune keeps the factor it
+        // applied in CachedValue for its remove.
         get { return RandomValue ? Random.Range(ValueMin, ValueMax + 1) : ValueMin; }
     }
 
@@ -200,13 +201,15 @@ public class Rune : MonoBehaviour
                 if (creature != null)
                 {
                     // Speed multiplies move cost and divides move and animation speed by the same
-                    // value; RemoveEffect undoes this by the inverse operations. Value is an int,
-                    // so a random rune can roll a different factor on removal.
-                    creature.MoveCostMod *= Value;
-                    creature.moveSpeed /= Value;
+                    // value; RemoveEffect undoes this by the inverse operations with the factor
+                    // kept here.
+                    int factor = Value;
+                    CachedValue[creature] = new[] { factor };
+                    creature.MoveCostMod *= factor;
+                    creature.moveSpeed /= factor;
                     CreatureAnimator anim = creature.GetComponentInChildren<CreatureAnimator>();
                     if (anim != null)
-                        anim.AnimationSpeed /= Value;
+                        anim.AnimationSpeed /= factor;
                 }
                 break;
 
@@ -220,12 +223,12 @@ public class Rune : MonoBehaviour
                             // Only the first application stores the original, so repeated turns of
                             // a continuous effect do not overwrite it with the value the spell
                             // itself set.
-                            if (CachedValue == -1) CachedValue = creature.Hitpoints;
+                            if (!CachedValue.ContainsKey(creature)) CachedValue[creature] = new[] { creature.Hitpoints };
                             creature.Hitpoints = Value;
                             break;
 
                         case Attributes.ActionStrength:
-                            if (CachedValue == -1) CachedValue = creature.MinDamage;
+                            if (!CachedValue.ContainsKey(creature)) CachedValue[creature] = new[] { creature.MinDamage, creature.MaxDamage };
                             creature.MinDamage = Value;
                             creature.MaxDamage = Value;
                             break;
@@ -350,11 +353,13 @@ public class Rune : MonoBehaviour
                 var creature = unit as Creature;
                 if (creature != null)
                 {
-                    creature.MoveCostMod /= Value;
-                    creature.moveSpeed *= Value;
+                    int factor = CachedValue[creature][0];
+                    CachedValue.Remove(creature);
+                    creature.MoveCostMod /= factor;
+                    creature.moveSpeed *= factor;
                     CreatureAnimator anim = creature.GetComponentInChildren<CreatureAnimator>();
                     if (anim != null)
-                        anim.AnimationSpeed *= Value;
+                        anim.AnimationSpeed *= factor;
                 }
                 break;
 
@@ -368,14 +373,14 @@ public class Rune : MonoBehaviour
                             // A creature that died under the spell is not revived by restoring the
                             // stored hitpoints.
                             if (creature.Hitpoints > 0)
-                                creature.Hitpoints = CachedValue;
-                            CachedValue = -1;
+                                creature.Hitpoints = CachedValue[creature][0];
+                            CachedValue.Remove(creature);
                             break;
 
                         case Attributes.ActionStrength:
-                            creature.MinDamage = CachedValue;
-                            creature.MaxDamage = CachedValue;
-                            CachedValue = -1;
+                            creature.MinDamage = CachedValue[creature][0];
+                            creature.MaxDamage = CachedValue[creature][1];
+                            CachedValue.Remove(creature);
                             break;
                     }
                 }

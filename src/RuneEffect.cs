@@ -26,6 +26,7 @@ public class RuneEffect : MonoBehaviour
     private GameController _game;
     private GameObject _durationObject;
     private UILabel _durationLabel;
+    private bool _isRemoved;
 
     public Rune Rune { get { return _rune; } }
     public TileNode Node { 
@@ -267,6 +268,11 @@ public class RuneEffect : MonoBehaviour
 
     IEnumerator DestroyRoutine()
     {
+        // The rune's effect is undone once, however many times the unit dies or the effect ends.
+        if (_isRemoved)
+            yield break;
+        _isRemoved = true;
+
         if (_target is GameUnit)
         {
             _rune.RemoveEffect(_target as GameUnit);

@@ -106,6 +106,9 @@ public class AIRulesTests : BoardTestBase
         var defend = Apply<AISpawnAction>(new AISpawnBehavior { SpawnDefensiveMeasure = true });
         Assert.Equal("Dancer", defend.Creature.Name);
         Assert.Same(Tile(11), defend.SpawnNode);
+        // Four power pays for a Painter (capped) but not for the Dancer (5).
+        P1.Power = 4;
+        Assert.Null(new AISpawnBehavior { SpawnDefensiveMeasure = true }.Apply());
     }
 
     [Fact]
@@ -161,7 +164,7 @@ public class AIRulesTests : BoardTestBase
             P1.Runes.Add(rune);
         }
         var painter = Place("Painter", P1, 24);
-        Place("Judge", P1, 22);
+        var ours = Place("Judge", P1, 22);
         Place("Judge", P2, 31);
         var weak = Place("Inquisitor", P2, 32);
         weak.Damage(2);
@@ -175,6 +178,10 @@ public class AIRulesTests : BoardTestBase
         // Only a unit an enemy could kill outright is shielded: the Painter at 1 hitpoint, not the Judge.
         Assert.Same(Tile(24), Apply<AIRuneAction>(new AIRuneBehavior { RuneType = Rune.Type.Shield }).Node);
         Assert.Null(new AIRuneBehavior { RuneType = Rune.Type.Obstacle }.Apply());
+        // Offensive healing weighs the gain against the hitpoints: 3 on the Judge's 4 beats 3 on the Painter's 7.
+        painter.Heal(6);
+        ours.Damage(5);
+        Assert.Same(Tile(22), Apply<AIRuneAction>(new AIRuneBehavior { RuneType = Rune.Type.Heal, OffensiveRate = 100 }).Node);
 
         Run(strike.Apply());
         Assert.True(weak.IsKilled);

@@ -14,6 +14,12 @@ public class BattleRulesTests : BoardTestBase
         Assert.Equal(new[] { 21, 22, 23, 25, 26, 27, 30, 31, 32, 36, 38, 40, 42, 45, 48, 52 }, Idx(painter.MoveNodes));
         Assert.Equal(new[] { 1, 2, 3, 5 }, new[] { 31, 38, 45, 52 }.Select(i => painter.GetMoveCost(Tile(i))));
         Assert.Equal(new[] { 5, 3, 1, 0 }, new[] { 10, 4, 1, 0 }.Select(painter.GetMoveRange));
+        // A free move (cost mod 0) reaches no further than the board is long.
+        painter.MoveCostMod = 0f;
+        var free = System.Threading.Tasks.Task.Run(() => painter.GetMoveRange(1));
+        Assert.True(free.Wait(2000));
+        Assert.Equal(9, free.Result);
+        painter.MoveCostMod = 0.5f;
         // The range cap wins over the power: the Judge could pay for 4 tiles but walks 2.
         var judge = Place("Judge", P1, 12);
         Assert.Equal(2, judge.GetMoveRange(10));
@@ -227,5 +233,23 @@ public class BattleRulesTests : BoardTestBase
         Assert.Null(Tile(23).ControlledByPlayer);
         Assert.Equal(10, P1.MaxPower);
         Assert.Equal(12, P2.MaxPower);
+    }
+
+    [Fact]
+    public void UnitsTurnAllTheWayAndStartWithoutAnOwner()
+    {
+        StartBoard();
+        var painter = Place("Painter", P1, 24);
+        painter.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+        painter.ResetRotation(0.55f, 0f);
+        Engine.RunSeconds(1f);
+        Assert.False(painter.IsRotating);
+        Assert.Equal(0f, Mathf.DeltaAngle(painter.transform.eulerAngles.y, 0f), 3);
+
+        // A camp spawned with no side yet starts up to its spawn sound.
+        Engine.Errors.Clear();
+        NaviUnit.SpawnUnit(Resources.Load<GameObject>("Strongholds/Pigeon Camp"), Map, Tile(30));
+        Engine.Step();
+        Assert.Empty(Engine.Errors);
     }
 }

@@ -175,14 +175,48 @@ public class RuneRulesTests : BoardTestBase
         Assert.Null(warded.RuneEffect);
         Assert.Equal(1f, slowed.MoveCostMod);
         Assert.Equal(4f, slowed.moveSpeed);
-        // Only MinDamage is cached, so MaxDamage comes back as 3 too (reported, first-commit Rune.RemoveEffect).
-        Assert.Equal(3, silenced.MinDamage);
+        Assert.Equal(new[] { 3, 4 }, new[] { silenced.MinDamage, silenced.MaxDamage });
         Assert.Equal(new[] { 3, 4 }, new[] { empowered.MinDamage, empowered.MaxDamage });
         EndTurn();
         EndTurn();
         Settle();
         Assert.Equal(new[] { 2, 3 }, new[] { empowered.MinDamage, empowered.MaxDamage });
         Assert.Null(empowered.RuneEffect);
+
+        // An effect removed twice (its unit dies as it expires) undoes its rune once.
+        Cast(Empower, P2, 33);
+        var effect = empowered.RuneEffect;
+        effect.Remove();
+        effect.Remove();
+        Settle();
+        Assert.Equal(new[] { 2, 3 }, new[] { empowered.MinDamage, empowered.MaxDamage });
+    }
+
+    [Fact]
+    public void RunesRestoreEachCreaturesOwnValue()
+    {
+        StartBoard();
+        var judge = Place("Judge", P2, 31);
+        var enforcer = Place("Enforcer", P2, 32);
+        // One Silence reaching two creatures gives each its own damage back.
+        var silence = NewRune(Silence, P1);
+        silence.ApplyEffect(judge);
+        silence.ApplyEffect(enforcer);
+        silence.RemoveEffect(judge);
+        silence.RemoveEffect(enforcer);
+        Assert.Equal(new[] { 3, 3 }, new[] { judge.MinDamage, enforcer.MinDamage });
+
+        // A Slow that rolls its factor takes off the factor it put on.
+        var slow = NewRune(Slow, P1);
+        slow.RandomValue = true;
+        slow.ValueMax = 3;
+        for (int i = 0; i < 8; i++)
+        {
+            slow.ApplyEffect(judge);
+            slow.RemoveEffect(judge);
+            Assert.Equal(1f, judge.MoveCostMod);
+            Assert.Equal(4f, judge.moveSpeed);
+        }
     }
 
     [Fact]
