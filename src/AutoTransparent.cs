@@ -41,12 +41,9 @@ public class AutoTransparent : MonoBehaviour
 		foreach (Material material in materials)
 		{
 			_shaders.Add(material.shader);
-			// Colors are saved only for materials with _Color, so _colors can be shorter than
-			// _shaders and index matching can shift.
-			if (material.HasProperty("_Color"))
-			{
-				_colors.Add(material.color);
-			}
+			// One color is saved per material (a blank one where there is no _Color), so the
+			// indexes match _shaders.
+			_colors.Add(material.HasProperty("_Color") ? material.color : default(Color));
 			material.shader = ReplacementShader ?? Shader.Find("Transparent/Diffuse");
 		}
 	}

@@ -32,7 +32,7 @@ public class CameraMovementVolume : MonoBehaviour
 			set
 			{
 				_normal = value;
-				_plane.normal = _normal;
+				_plane.SetNormalAndPosition(_normal, _position);
 			}
 		}
 
@@ -59,6 +59,7 @@ public class CameraMovementVolume : MonoBehaviour
 		{
 			_plane = new Plane(Vector3.up, Vector3.zero);
 			_position = Vector3.zero;
+			_normal = Vector3.up;
 		}
 
 		public MovementPlane(Vector3 normal, Vector3 position)

@@ -123,9 +123,9 @@ public class Campaign : ScriptableObject
             }
         }
 
-        // 2. Unlock next node
+        // 2. Unlock next node, only after a win
         CampaignNode nextNode = GetNode(node.NextNodeId);
-        if (nextNode != null)
+        if (nextNode != null && stats.Winner.IsHumanPlayer)
             nextNode.IsUnlocked = true;
     }
 

@@ -85,8 +85,8 @@ public static class CompetitionManager
 
         if (!IsLoggedIn)
         {
-            // When logged out, only a login happens. The email passed in is not applied.
-            Login();
+            // When logged out, the email is applied once the login has succeeded.
+            Login(result => UpdateEmail(email));
             return;
         }
 
@@ -100,8 +100,8 @@ public static class CompetitionManager
         foreach (Competition player in Competitions)
         {
             if (!player.HasChanges || !player.IsAchived) continue;
-            // NetworkState is set before the request is sent, so failures in OnError leave these
-            // stars marked as sent.
+            // NetworkState is set before the request is sent; UpdateCompetitions clears it again
+            // when nothing is sent or the upload fails.
             player.NetworkState = true;
             list.Add(player);
         }
@@ -185,6 +185,8 @@ public static class CompetitionManager
         if (!IsLoggedIn)
         {
             Debug.LogWarning("Unable to update competitions when not logged in.");
+            foreach (Competition comp in competitions)
+                comp.NetworkState = false;
             return;
         }
 
@@ -201,7 +203,12 @@ public static class CompetitionManager
         }
 
         var request = new UpdatePlayerStatisticsRequest() { Statistics = statistics };
-        PlayFabClientAPI.UpdatePlayerStatistics(request, OnUpdatePlayerStatistics, OnError,null);
+        PlayFabClientAPI.UpdatePlayerStatistics(request, OnUpdatePlayerStatistics, error =>
+        {
+            foreach (Competition comp in competitions)
+                comp.NetworkState = false;
+            OnError(error);
+        }, null);
     }
 
 
@@ -227,6 +234,7 @@ public static class CompetitionManager
             SetPlayfabEmail(Email);
             SetPlayfabDisplayName(DisplayName);
             CheckAndUpdateCompetitions();
+            IsFirstLogin = false;
         }
         else
         {

@@ -15,11 +15,11 @@ public static class FloatExtensions {
                 return Mathf.Clamp(value, start, end);
             case WrapMode.Default:
             case WrapMode.Loop:
-                // Loop maps the value into start..end. Example: 1.25 over 0..1 gives 0.25. When
-                // end equals start, Repeat has zero length to work with.
-                return Mathf.Repeat(value, end - start) + start;
+                // Loop maps the value into start..end. Example: 1.25 over 0..1 gives 0.25, and 3
+                // over 1..3 gives 1. When end equals start, Repeat has zero length to work with.
+                return Mathf.Repeat(value - start, end - start) + start;
             case WrapMode.PingPong:
-                return Mathf.PingPong(value, end - start) + start;
+                return Mathf.PingPong(value - start, end - start) + start;
             default:
                 return value;
         }

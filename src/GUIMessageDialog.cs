@@ -105,31 +105,31 @@ public class GUIMessageDialog : MonoBehaviour
 
 	#region UI callbacks
 	/// <summary>
-	/// Hides before calling back so the callback can open a new dialog; callbacks are cleared
-	/// afterwards, so each runs at most once.
+	/// Hides and clears the callbacks before calling back, so each runs at most once and a callback
+	/// can open a new dialog with callbacks of its own.
 	/// </summary>
 	public void BTN_OK()
 	{
 		gameObject.SetActive(false);
-		if (_acceptedCallback != null)
-		{
-			_acceptedCallback();
-		}
-		// Clearing comes after the call, so callbacks set by a Show inside the callback are
-		// cleared as well.
+		var callback = _acceptedCallback;
 		_acceptedCallback = null;
 		_rejectedCallback = null;
+		if (callback != null)
+		{
+			callback();
+		}
 	}
 
 	public void BTN_No()
 	{
 		gameObject.SetActive(false);
-		if (_rejectedCallback != null)
-		{
-			_rejectedCallback();
-		}
+		var callback = _rejectedCallback;
 		_acceptedCallback = null;
 		_rejectedCallback = null;
+		if (callback != null)
+		{
+			callback();
+		}
 	}
 	#endregion
 }

@@ -371,7 +371,7 @@ public class GUIRootBattleground : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only two of the four handlers subscribed in Start are removed here.
+	/// Removes the handlers subscribed in Start and OnGameStarted.
 	/// </summary>
 	public void OnDestroy()
 	{
@@ -379,6 +379,10 @@ public class GUIRootBattleground : MonoBehaviour
 		{
 			_game.CurrentPlayerChanged -= OnCurrentPlayerChanged;
 			_game.GameStarted -= OnGameStarted;
+			_game.CurrentRoundChanged -= OnCurrentRoundChanged;
+			_game.UnitKilled -= OnUnitKilled;
+			if (_game.Player1 != null) _game.Player1.RuneCastBegin -= OnSpellCastBegin;
+			if (_game.Player2 != null) _game.Player2.RuneCastBegin -= OnSpellCastBegin;
 		}
 	}
 

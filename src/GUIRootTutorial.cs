@@ -986,7 +986,6 @@ public class GUIRootTutorial : MonoBehaviour
 
         #endregion
 
-        Highlight(_gui);
         SetInputEnabled(true);
         EnableEndTurn(true);
         _gui.Player1Panel.EndTurnTweener.enabled = true;
@@ -1200,13 +1199,15 @@ public class GUIRootTutorial : MonoBehaviour
                     yield return null;
 
                 yield return null;
-                // The touch is read one frame after the dialog check so the tap that closed a
-                // GUIMessageDialog is not also taken as the tap that dismisses this step.
-                var isScreenClicked = Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended;
+                // The touch (or, on a desktop, the mouse click) is read one frame after the dialog
+                // check so the tap that closed a GUIMessageDialog is not also taken as the tap that
+                // dismisses this step.
+                var isTouched = Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended;
+                var isScreenClicked = isTouched || Input.GetMouseButtonUp(0);
 
                 if (isScreenClicked)
                 {
-                    var isOverUI = UICamera.Raycast(Input.GetTouch(0).position);
+                    var isOverUI = UICamera.Raycast(isTouched ? (Vector3)Input.GetTouch(0).position : Input.mousePosition);
                     // NGUI fills UICamera.lastHit during its own update, so the coroutine waits
                     // for the physics step and the end of the frame before reading it; reading it
                     // earlier would give the previous frame's hit.

@@ -4,6 +4,7 @@ public class GUITextureListItem : TUIListItem
 {
   public UITexture Texture;
   public Shader Shader;
+  private Material _material;
 
   protected override void OnDataChanged(object data)
   {
@@ -12,9 +13,11 @@ public class GUITextureListItem : TUIListItem
     var texture = data as Texture2D;
     if (texture != null)
     {
-      // Each item gets its own material so a shared one is not changed; without a Shader it reuses
-      // the current material's shader.
-      Texture.material = new Material(Shader ?? Texture.material.shader);
+      // Each item makes its own material once, so a shared one is not changed; without a Shader it
+      // reuses the current material's shader.
+      if (_material == null)
+        _material = new Material(Shader ?? Texture.material.shader);
+      Texture.material = _material;
       Texture.mainTexture = texture;
     }
   }

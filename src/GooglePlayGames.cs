@@ -337,11 +337,17 @@ public class GooglePlayGames : IGameNetworkService
             var nameSplit = player.name.Trim().Split(new[] { ' ' });
             var displayName = nameSplit[0];
 
+            var previousPlayer = _localPlayer;
             _localPlayer = new GameNetworkPlayer(player.playerId, displayName, player.name.Trim());
 
-            // A sign-in during a running match sends the new name to the peer right away.
+            // A sign-in during a running match takes the old local player's place and number in
+            // the match, and sends the new name to the peer right away.
             if(IsInMatch)
             {
+                _localPlayer.PlayerID = previousPlayer.PlayerID;
+                _localPlayer.IsReady = previousPlayer.IsReady;
+                int index = _players.IndexOf(previousPlayer);
+                if (index >= 0) _players[index] = _localPlayer;
                 Send(PacketType.UserName, Encoding.UTF8.GetBytes(_localPlayer.UserName));
             }
         }

@@ -22,6 +22,8 @@ public class BaseRulesTests : Fresh
         Assert.Equal(0.25f, 1.25f.WrapValue(WrapMode.Loop), 4);
         Assert.Equal(0.75f, 1.25f.WrapValue(WrapMode.PingPong), 4);
         Assert.Equal(15f, 5f.WrapValue(10f, 20f, WrapMode.Loop), 4);
+        Assert.Equal(1f, 3f.WrapValue(1f, 3f, WrapMode.Loop), 4);
+        Assert.Equal(2.5f, 3.5f.WrapValue(1f, 3f, WrapMode.PingPong), 4);
         Assert.Equal(350f, (-10f).ClampAngle());
         Assert.Equal(10f, 370f.ClampAngle());
     }

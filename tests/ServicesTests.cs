@@ -98,6 +98,7 @@ public class ServicesTests : Fresh
     {
         var stars = FirstStars;
         stars[0].IsAchieved = true;
+        CompetitionManager.CheckAndUpdateCompetitions(); // logged out: nothing is sent, so the sign-up sends it
         CompetitionManager.Register("player@example.com");
         Answers();
         Assert.Equal(1, ServerStatistic(stars[0]));

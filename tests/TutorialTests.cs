@@ -60,6 +60,9 @@ public class TutorialTests : Fresh
         var screen = Play(ToTheFirstLesson.Concat(new[] { "show" }).ToArray());
         Assert.Contains(Shown("TUTORIAL_1"), screen);
         Assert.Contains("Continue: \"Tap to continue\"", screen);
+        // The lessons dim the HUD to half its brightness and give it back at the end.
+        var round = Controller.UI.GetComponentsInChildren<UIWidget>(true).First(w => w.name == "Round");
+        round.color = new Color(0.3f, 0.3f, 0.3f);
 
         screen = Play(Lessons.Take(28).Concat(new[] { "tap 10", "tap 10", "show" }).ToArray());
         Assert.Contains(Shown("TUTORIAL_13"), screen);
@@ -77,6 +80,7 @@ public class TutorialTests : Fresh
         Assert.Equal(new[] { "Painter", "Keyboardist", "Dancer", "Drummer" }, Controller.Player1.Creatures.Select(c => c.Name));
         Assert.Equal(new[] { 50, 19, 44, 10 }, Controller.Player1.Creatures.Select(c => c.Node.Idx));
         Assert.Equal(9, Controller.Player2.LifeForce);
+        Assert.Equal(0.6f, round.color.r, 3);
 
         int enemies = Controller.Player2.Creatures.Count;
         Play("click EndTurn1", "wait 8");

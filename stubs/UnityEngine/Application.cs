@@ -179,6 +179,9 @@ namespace UnityEngine
         public static Touch GetTouch(int index) { return _touches[index]; }
         public static bool anyKey { get { return _anyKey || _touches.Count > 0; } }
         public static bool anyKeyDown { get { return anyKey; } }
+        // The host is a phone: it has no mouse, so no button is ever released and the pointer rests at the origin.
+        public static bool GetMouseButtonUp(int button) { return false; }
+        public static Vector3 mousePosition { get { return Vector3.zero; } }
 
         /// <summary>Host only: a touch (or key press when touch is null) seen during the next frame.</summary>
         public static void Inject(Touch? touch)
