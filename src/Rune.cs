@@ -58,8 +58,8 @@ public class Rune : MonoBehaviour
     public bool RandomValue;
     /// <summary>
     /// Holds, per creature, the pre-spell values for SetAttributeTo (hitpoints, or minimum and
-    /// maximum damage) or the factor a Speed rune rolled, so RemoveEffect can restore them; a
-    /// creature missing here holds nothing.
+    /// maximum damage) or the amount a ModifyAttribute or Speed rune rolled, so RemoveEffect can
+    /// restore them; a creature missing here holds nothing.
     /// </summary>
     [HideInInspector]
     public Dictionary<Creature, int[]> CachedValue = new Dictionary<Creature, int[]>();
@@ -76,8 +76,8 @@ public class Rune : MonoBehaviour
     public int Value
     {
         // The upper bound is inclusive: Random.Range on ints excludes the max, so ValueMin 2 and
-        // ValueMax 4 give 2, 3 or 4. Every read can roll again; a Speed rune keeps the factor it
-        // applied in CachedValue for its remove.
+        // ValueMax 4 give 2, 3 or 4. Every read can roll again; a Speed or ModifyAttribute rune
+        // keeps the amount it applied in CachedValue for its remove.
         get { return RandomValue ? Random.Range(ValueMin, ValueMax + 1) : ValueMin; }
     }
 
@@ -239,15 +239,17 @@ public class Rune : MonoBehaviour
                 creature = unit as Creature;
                 if (creature != null)
                 {
+                    int amount = Value;
+                    CachedValue[creature] = new[] { amount };
                     switch (AttributeToAlter)
                     {
                         case Attributes.Hitpoints:
-                            creature.Hitpoints += Value;
+                            creature.Hitpoints += amount;
                             break;
 
                         case Attributes.ActionStrength:
-                            creature.MinDamage += Value;
-                            creature.MaxDamage += Value;
+                            creature.MinDamage += amount;
+                            creature.MaxDamage += amount;
                             break;
                     }
                 }
@@ -389,15 +391,17 @@ public class Rune : MonoBehaviour
                 creature = unit as Creature;
                 if (creature != null)
                 {
+                    int amount = CachedValue[creature][0];
+                    CachedValue.Remove(creature);
                     switch (AttributeToAlter)
                     {
                         case Attributes.Hitpoints:
-                            creature.Hitpoints -= Value;
+                            creature.Hitpoints -= amount;
                             break;
 
                         case Attributes.ActionStrength:
-                            creature.MinDamage -= Value;
-                            creature.MaxDamage -= Value;
+                            creature.MinDamage -= amount;
+                            creature.MaxDamage -= amount;
                             break;
                     }
                 }

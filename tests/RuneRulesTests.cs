@@ -206,16 +206,20 @@ public class RuneRulesTests : BoardTestBase
         silence.RemoveEffect(enforcer);
         Assert.Equal(new[] { 3, 3 }, new[] { judge.MinDamage, enforcer.MinDamage });
 
-        // A Slow that rolls its factor takes off the factor it put on.
+        // A Slow or an Empower that rolls its value takes off what it put on.
         var slow = NewRune(Slow, P1);
-        slow.RandomValue = true;
-        slow.ValueMax = 3;
+        var empower = NewRune(Empower, P2);
+        slow.RandomValue = empower.RandomValue = true;
+        slow.ValueMax = empower.ValueMax = 3;
         for (int i = 0; i < 8; i++)
         {
             slow.ApplyEffect(judge);
             slow.RemoveEffect(judge);
             Assert.Equal(1f, judge.MoveCostMod);
             Assert.Equal(4f, judge.moveSpeed);
+            empower.ApplyEffect(enforcer);
+            empower.RemoveEffect(enforcer);
+            Assert.Equal(new[] { 3, 4 }, new[] { enforcer.MinDamage, enforcer.MaxDamage });
         }
     }
 
