@@ -405,8 +405,8 @@ public class AIAttackBehavior : AIBehavior
                 if ((MaxCost > 0 && cost > MaxCost) || cost > RavenPower)
                     continue;
 
-                // Here the kill check uses the overload that takes the creature's own tile.
-                var killRate = IsSureKill(creature, target, creature.Node)? 1 : 0;
+                // A backstab counts only when the creature's own tile is behind the target.
+                var killRate = IsSureKill(creature, target, creature.Backstab && creature.IsAttackingFromBehind(target.Node, creature.Node))? 1 : 0;
                 killRate *= Mathf.RoundToInt(GetUnitMultiplicator(target));
                 killRate += GetAOESureKills(creature, creature.Node, target.Node);
                 // Damage here is only tile threat, since the creature does not move.

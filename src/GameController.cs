@@ -1311,7 +1311,7 @@ public class GameController : MonoBehaviour
 			UI.HideActionIndicator();
 			ShowCreatureActionNodes();
 		} else if(UI.SelectedSpell != null && UI.SelectedSpell.Owner == CurrentPlayer) {
-			_validRuneCastNodes.Clear();
+			if(_validRuneCastNodes != null) _validRuneCastNodes.Clear();
 			_runeCastNode = null;
 
 			ResetTileNodeMarkers();
@@ -1722,6 +1722,8 @@ public class GameController : MonoBehaviour
 		// Replace rune
 		GamePlayer player = rune.Owner;
 		int index = player.Runes.IndexOf(rune);
+		// A rune cast on several tiles ends once a tile; only the first end replaces its card.
+		if(index < 0) return;
 		
 		if(rune.Duration <= 0) Destroy(rune.gameObject);
 		

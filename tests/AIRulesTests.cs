@@ -75,6 +75,12 @@ public class AIRulesTests : BoardTestBase
         Assert.True(weak.IsKilled);
         Assert.Same(Tile(32), painter.Node);
         Assert.Null(new AIAttackBehavior { Mode = AIAttackBehavior.AttackMode.AttackFromCurrentNode }.Apply());
+
+        // A Dancer facing the Judge has no backstab: 2 of its 4 hitpoints is no sure kill, so it does not strike.
+        Place("Dancer", P1, 24);
+        judge.Damage(5);
+        Think();
+        Assert.Null(new AIAttackBehavior { Mode = AIAttackBehavior.AttackMode.AttackFromCurrentNode }.Apply());
     }
 
     [Fact]

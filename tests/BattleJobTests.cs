@@ -40,8 +40,9 @@ public class BattleJobTests : Fresh
 
         var camera = Camera.main.transform;
         var before = camera.position;
-        Play("drag 100 0", "pinch 80", "twist 45");
+        Play("drag 100 0", "click Spell2", "pinch 80", "twist 45");
         Assert.NotEqual(before, camera.position);
+        Assert.Empty(Engine.Errors); // a pinch with a rune selected that is not ready yet
 
         var controller = Controller;
         Assert.Contains("Do you want to give up this battle?", Play("click Surrender", "show"));

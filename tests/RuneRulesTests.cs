@@ -268,9 +268,12 @@ public class RuneRulesTests : BoardTestBase
         StartBoard();
         var row = new[] { 30, 31, 32 }.Select(i => Place("Judge", P2, i)).ToArray();
         var behind = Place("Judge", P2, 38);
-        Cast(SoundWave, P1, 31);
+        Controller.AddSpell(P1, Game.GetRune(SoundWave), 0, true);
+        P1.Runes[0].Cast(Tile(31));
+        Settle();
         Assert.All(row, judge => Assert.Equal(9 - 2, judge.Hitpoints));
         Assert.Equal(9, behind.Hitpoints);
+        Assert.Equal(2, P1.Runes.Count); // the card is replaced once, not once a tile
 
         var mine = new[] { Place("Painter", P1, 24), Place("Dancer", P1, 10) };
         var camp = (GameUnit)Tile(3).Units[0];
