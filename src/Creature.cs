@@ -417,14 +417,14 @@ public class Creature : GameUnit
 		}
 		TileNode result = null;
 		List<TileNode> attackFromNodes = GetAttackFromNodes(targetNode);
-		int num = int.MaxValue;
+		int minTileCount = int.MaxValue;
 		foreach (TileNode item in attackFromNodes)
 		{
-			int num2 = TileCountTo(item);
-			if (num2 < num)
+			int tileCount = TileCountTo(item);
+			if (tileCount < minTileCount)
 			{
 				result = item;
-				num = num2;
+				minTileCount = tileCount;
 			}
 		}
 		return result;
@@ -464,27 +464,27 @@ public class Creature : GameUnit
 		{
 			return false;
 		}
-		int num = Random.Range(MinDamage, MaxDamage + 1);
+		int damage = Random.Range(MinDamage, MaxDamage + 1);
 		// Stun rolls only when the chance is positive; a chance of 1 always stuns.
 		bool stun = (AttackStunChance > 0f && AttackStunChance >= Random.value);
-		int num2 = 1;
-		bool flag = false;
+		int damageMultiplier = 1;
+		bool isBackstab = false;
 		if (Backstab)
 		{
 			// Backstab only multiplies damage; with BackstabMultiplier 1 it just sets IsBackstab.
-			flag = IsAttackingFromBehind(unit.Node, tileNode);
-			if (flag)
+			isBackstab = IsAttackingFromBehind(unit.Node, tileNode);
+			if (isBackstab)
 			{
-				num2 = BackstabMultiplier;
+				damageMultiplier = BackstabMultiplier;
 			}
 		}
 		AttackData attackData = new AttackData
 		{
 			Target = unit,
 			FromNode = tileNode,
-			Damage = num * num2,
+			Damage = damage * damageMultiplier,
 			Stun = stun,
-			IsBackstab = flag
+			IsBackstab = isBackstab
 		};
 		return Attack(attackData);
 	}
@@ -499,14 +499,14 @@ public class Creature : GameUnit
 		// been built earlier.
 		if (IsAttackNode(attackData.Target.Node))
 		{
-			int num = GetMoveCost(attackData.FromNode);
-			num += GetAttackCost(attackData.FromNode.TileCountTo(attackData.Target.Node));
-			if (Owner.Power >= num)
+			int cost = GetMoveCost(attackData.FromNode);
+			cost += GetAttackCost(attackData.FromNode.TileCountTo(attackData.Target.Node));
+			if (Owner.Power >= cost)
 			{
 				// Power is spent and the attack flagged before moving, so a second Attack call
 				// during the walk is refused.
 				_hasAttacked = true;
-				Owner.Power -= num;
+				Owner.Power -= cost;
 				IsAttacking = true;
 				AttackData = attackData;
 				if (attackData.FromNode != Node)
@@ -603,31 +603,31 @@ public class Creature : GameUnit
 		{
 			return 0;
 		}
-		int num = 0;
+		int range = 0;
 		int moveCost = GetMoveCost(1);
 		// Adds tiles while the cumulative cost of one more tile still fits, no further than the
 		// board is long (a zero MoveCostMod makes every tile free). Example: MoveCostMod 1 and power
 		// 5 give range 2, since 3 tiles would cost 6.
-		while (ravenPower >= moveCost && num < Mathf.Max(MapNav.nodesXCount, MapNav.nodesYCount))
+		while (ravenPower >= moveCost && range < Mathf.Max(MapNav.nodesXCount, MapNav.nodesYCount))
 		{
-			num++;
-			moveCost = GetMoveCost(num + 1);
+			range++;
+			moveCost = GetMoveCost(range + 1);
 		}
 		// A negative MovementRange means no cap beyond what the power allows.
 		if (MovementRange >= 0)
 		{
-			return Mathf.Min(num, MovementRange);
+			return Mathf.Min(range, MovementRange);
 		}
-		return num;
+		return range;
 	}
 
 	public bool IsAttackingFromBehind(TileNode target, TileNode attackFromNode)
 	{
 		// Row index from the flat tile index; which row counts as behind depends on the owner's
 		// side.
-		int idx = target.Idx / MapNav.nodesXCount;
-		int idx2 = attackFromNode.Idx / MapNav.nodesXCount;
-		return Owner.PlayerSide == 1 ? (idx < idx2) : (idx > idx2);
+		int targetRow = target.Idx / MapNav.nodesXCount;
+		int fromRow = attackFromNode.Idx / MapNav.nodesXCount;
+		return Owner.PlayerSide == 1 ? (targetRow < fromRow) : (targetRow > fromRow);
 	}
 
 	public bool CanSureKill(GameUnit target)
@@ -640,17 +640,17 @@ public class Creature : GameUnit
 		{
 			return false;
 		}
-		int num = 1;
+		int damageMultiplier = 1;
 		if (Backstab)
 		{
-			bool flag = _attackNodes.Any((TileNode n) => IsAttackingFromBehind(target.Node, GetAttackFromNode(target.Node)));
-			if (flag)
+			bool isBackstab = _attackNodes.Any((TileNode n) => IsAttackingFromBehind(target.Node, GetAttackFromNode(target.Node)));
+			if (isBackstab)
 			{
-				num = BackstabMultiplier;
+				damageMultiplier = BackstabMultiplier;
 			}
 		}
 		// A sure kill uses MinDamage, the lowest roll, so the kill does not depend on chance.
-		if (target.Hitpoints <= MinDamage * num)
+		if (target.Hitpoints <= MinDamage * damageMultiplier)
 		{
 			return true;
 		}
@@ -710,18 +710,18 @@ public class Creature : GameUnit
 		{
 			return (FixedAttackCost > ravenPower) ? 0 : AttackRange;
 		}
-		int num = 0;
+		int range = 0;
 		// Counts how many tiles of reach the power buys, stopping at AttackRange. Example:
 		// AttackCostMod 1, power 4, range 5: cost 1 for one tile, 3 for two, 6 for three, so range
 		// 2.
-		for (int attackCost = GetAttackCost(1); ravenPower >= attackCost && num < AttackRange; num++, attackCost = GetAttackCost(num + 1))
+		for (int attackCost = GetAttackCost(1); ravenPower >= attackCost && range < AttackRange; range++, attackCost = GetAttackCost(range + 1))
 		{
 		}
-		if (num < 0)
+		if (range < 0)
 		{
 			return 0;
 		}
-		return num;
+		return range;
 	}
 
 	public List<TileNode> GetAttackFromNodes(TileNode targetNode)
