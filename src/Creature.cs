@@ -846,20 +846,20 @@ public class Creature : GameUnit
 				}
 
 				PlaySoundTrigger.PlaySoundEvent("Projectile");
-				Vector3 vector = transform.TransformPoint(ProjectileOffset);
-				Vector3 vector2 = AttackTarget.transform.TransformPoint(ProjectileOffset);
-				Vector3[] path = new Vector3[2] { vector, vector2 };
-				GameObject gameObject = Instantiate(ProjectileEffect, vector, Quaternion.identity) as GameObject;
-				if (gameObject != null)
+				Vector3 startPosition = transform.TransformPoint(ProjectileOffset);
+				Vector3 targetPosition = AttackTarget.transform.TransformPoint(ProjectileOffset);
+				Vector3[] path = new Vector3[2] { startPosition, targetPosition };
+				GameObject projectile = Instantiate(ProjectileEffect, startPosition, Quaternion.identity) as GameObject;
+				if (projectile != null)
 				{
-					gameObject.transform.LookAt(vector2);
-					ProjectileSpawned?.Invoke(this, gameObject);
+					projectile.transform.LookAt(targetPosition);
+					ProjectileSpawned?.Invoke(this, projectile);
 
 					// iTween calls OnImpact on this object with the projectile as parameter when
 					// the flight ends; if the projectile fails to spawn, no impact happens.
-					iTween.MoveTo(gameObject, iTween.Hash("speed", ProjectileSpeed, "orienttopath", false, "path", path,
+					iTween.MoveTo(projectile, iTween.Hash("speed", ProjectileSpeed, "orienttopath", false, "path", path,
 						"easetype", iTween.EaseType.linear,
-						"oncomplete", "OnImpact", "oncompletetarget", base.gameObject, "oncompleteparams", gameObject)
+						"oncomplete", "OnImpact", "oncompletetarget", gameObject, "oncompleteparams", projectile)
 					);
 				}
 
