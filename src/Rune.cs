@@ -283,8 +283,8 @@ public class Rune : MonoBehaviour
                 if (creature != null)
                 {
                     creature.HasSummoningSickness = false;
-                    var renderers = creature.GetComponentsInChildren<RuneEffect>();
-                    foreach (var r in renderers)
+                    var runeEffects = creature.GetComponentsInChildren<RuneEffect>();
+                    foreach (var r in runeEffects)
                         r.Remove();
                 }
                 break;
