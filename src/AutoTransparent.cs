@@ -31,12 +31,12 @@ public class AutoTransparent : MonoBehaviour
 	public void Start()
 	{
 		// Without a renderer there is nothing to fade, so the component removes itself.
-		if ((Object)((Component)this).renderer == (Object)null)
+		if (renderer == null)
 		{
-			Object.Destroy((Object)this);
+			Destroy(this);
 			return;
 		}
-		_materials = ((Component)this).renderer.materials;
+		_materials = renderer.materials;
 		Material[] materials = _materials;
 		foreach (Material material in materials)
 		{
@@ -56,7 +56,7 @@ public class AutoTransparent : MonoBehaviour
 			Material[] materials = _materials;
 			foreach (Material material in materials)
 			{
-				if (!((Object)material == (Object)null) && !Mathf.Approximately(material.color.a, _transparency))
+				if (material != null && !Mathf.Approximately(material.color.a, _transparency))
 				{
 					Color color = material.color;
 					color.a = _transparency;
@@ -70,12 +70,12 @@ public class AutoTransparent : MonoBehaviour
 			// the component stays.
 			if (_materials.Length != _shaders.Count)
 			{
-				Debug.LogError((object)"Saved shader length does not match current material length!", (Object)this);
+				Debug.LogError("Saved shader length does not match current material length!", this);
 				return;
 			}
 			for (int j = 0; j < _shaders.Count; j++)
 			{
-				if (!((Object)_materials[j] == (Object)null))
+				if (_materials[j] != null)
 				{
 					_materials[j].shader = _shaders[j];
 					if (_materials[j].HasProperty("_Color") && _colors.Count > j)
@@ -84,7 +84,7 @@ public class AutoTransparent : MonoBehaviour
 					}
 				}
 			}
-			Object.Destroy((Object)this);
+			Destroy(this);
 		}
 		// Rate is 0.5 / 0.5 = 1 per second, so the fade from 0 to 1 takes about one second.
 		_transparency += FALL_OFF * Time.deltaTime / TARGET_TRANSPARANCY;
