@@ -91,15 +91,14 @@ public static class ColorExtensions {
     /// Converts from Unity RGB color space to HSV color space
     ///</summary>
     public static HSV ToHSV(this Color color) {
-        // In this method cmax holds the smallest channel and cmin the largest, so the value is the
-        // largest channel and cd is the chroma.
-        float cmax = Mathf.Min(Mathf.Min(color.r, color.g), color.b);
-        float cmin = Mathf.Max(Mathf.Max(color.r, color.g), color.b);
-        float cd = cmin - cmax;
-        HSV hsv = new HSV {Value = cmin};
+        // The value is the largest channel and cd is the chroma.
+        float cmin = Mathf.Min(Mathf.Min(color.r, color.g), color.b);
+        float cmax = Mathf.Max(Mathf.Max(color.r, color.g), color.b);
+        float cd = cmax - cmin;
+        HSV hsv = new HSV {Value = cmax};
 
-        if (!Mathf.Approximately(cmin, 0f)) {
-            hsv.Saturation = cd / cmin;
+        if (!Mathf.Approximately(cmax, 0f)) {
+            hsv.Saturation = cd / cmax;
         }
         else {
             hsv.Saturation = 0f;
@@ -108,8 +107,8 @@ public static class ColorExtensions {
             return hsv;
         }
 
-        if (Mathf.Approximately(cmax, cmin)) {
-            hsv.Value = cmin;
+        if (Mathf.Approximately(cmin, cmax)) {
+            hsv.Value = cmax;
             hsv.Saturation = 0f;
             hsv.Hue = -1;
             return hsv;
@@ -117,10 +116,10 @@ public static class ColorExtensions {
 
         // The hue is measured from whichever channel is largest. Example: (1, 0.5, 0) gives 0.5
         // times 60, which is 30 degrees.
-        if (color.r == cmin) {
+        if (color.r == cmax) {
             hsv.Hue = (color.g - color.b) / cd;
         }
-        else if (color.g == cmin) {
+        else if (color.g == cmax) {
             hsv.Hue = 2f + (color.b - color.r) / cd;
         }
         else {
