@@ -68,30 +68,30 @@ public static class Achievements
 
 	private static void OnCreatureKilled(Creature killedCreature)
 	{
-		GamePlayer gamePlayer = null;
+		GamePlayer killer = null;
 		Creature creature = killedCreature.AttackedBy as Creature;
 		Rune rune = killedCreature.AttackedBy as Rune;
 		// AttackedBy may be a creature or a rune; the killer's owner is taken from whichever it
 		// is.
-		if ((Object)creature != (Object)null)
+		if (creature != null)
 		{
-			gamePlayer = creature.Owner;
+			killer = creature.Owner;
 		}
-		else if ((Object)rune != (Object)null)
+		else if (rune != null)
 		{
-			gamePlayer = rune.Owner;
+			killer = rune.Owner;
 		}
-		if ((Object)gamePlayer == (Object)null)
+		if (killer == null)
 		{
-			Debug.LogWarning((object)"Player is null");
+			Debug.LogWarning("Player is null");
 		}
 	}
 
 	private static void OnPlayerChanged(GamePlayer player)
 	{
 		// Damage counting below only runs during the local human's turn.
-		_isCurrentPlayerLocalHuman = (Object)player != (Object)null && player.IsLocalHumanPlayer;
-		if ((Object)player != (Object)null && player.IsLocalHumanPlayer && player.MaxPower >= 20)
+		_isCurrentPlayerLocalHuman = player != null && player.IsLocalHumanPlayer;
+		if (player != null && player.IsLocalHumanPlayer && player.MaxPower >= 20)
 		{
 			UnlockAchievement(Achievement.TheRoadToRevolution);
 		}
