@@ -225,19 +225,19 @@ public class GamePlayer : MonoBehaviour {
       return nodes;
     }
 
-    int increment = (PlayerSide == 1) ? 0 : Map.nodes.Count() - Map.nodesXCount;
+    int edgeIndex = (PlayerSide == 1) ? 0 : Map.nodes.Count() - Map.nodesXCount;
 
     for (int i = 0; i < Map.nodesXCount; i++) {
       for (int j = 0; j < range; j++) {
         // Assumes range does not exceed the row count, or the index leaves the node list.
-        int index = (PlayerSide == 1) ? increment + j * Map.nodesXCount : increment - j * Map.nodesXCount;
+        int index = (PlayerSide == 1) ? edgeIndex + j * Map.nodesXCount : edgeIndex - j * Map.nodesXCount;
         TileNode node = Map.nodes[index];
 
         if (node != null)
           nodes.Add(node);
       }
 
-      increment++;
+      edgeIndex++;
     }
 
     return nodes;
@@ -312,16 +312,16 @@ public class GamePlayer : MonoBehaviour {
     if (Map == null)
       return nodes;
 
-    int increment = (playerSide == 1) ? 0 : Map.nodes.Count() - Map.nodesXCount;
+    int edgeIndex = (playerSide == 1) ? 0 : Map.nodes.Count() - Map.nodesXCount;
 
     for (int i = 0; i < Map.nodesXCount; i++) {
-      TileNode node = Map.nodes[increment];
+      TileNode node = Map.nodes[edgeIndex];
 
       if (node != null && node.Units.Any()) {
         Stronghold stronghold = node.Units.First() as Stronghold;
 
         if (stronghold != null && stronghold.Hitpoints > 0) {
-          int index = (playerSide == 1) ? increment + Map.nodesXCount : increment - Map.nodesXCount;
+          int index = (playerSide == 1) ? edgeIndex + Map.nodesXCount : edgeIndex - Map.nodesXCount;
           node = Map.nodes[index];
 
           if (node != null)
@@ -329,7 +329,7 @@ public class GamePlayer : MonoBehaviour {
         }
       }
 
-      increment++;
+      edgeIndex++;
     }
 
     return nodes;
