@@ -440,7 +440,7 @@ public static class Game {
 
         // Add audio listener global scope.
         GameObject globalAudioListener = new GameObject("Audio Listener");
-        AudioListener audioListener = globalAudioListener.AddComponent<AudioListener>();
+        globalAudioListener.AddComponent<AudioListener>();
         GameObject.DontDestroyOnLoad(globalAudioListener);
 
         // Refresh all resources.
@@ -841,12 +841,12 @@ public static class Game {
 
             // A player has selected a warlord.
             case PacketType.SelectWarlord:
-                int warlord = packet.ReadByte();
+                int warlordId = packet.ReadByte();
                 int side = (packet.Sender.ID == Network.LocalPlayer.ID) ? 1 : 2;
                 if (side == 1)
-                    Player1WarlordId = warlord;
+                    Player1WarlordId = warlordId;
                 else
-                    Player2WarlordId = warlord;
+                    Player2WarlordId = warlordId;
                 break;
 
             // A player has selected a rune.
