@@ -968,8 +968,7 @@ public class GameController : MonoBehaviour
 	private byte[] GetAttackDataPacket(Creature creature, AttackData attackData)
 	{
 		int creatureIndex = creature.Owner.Creatures.IndexOf(creature);
-		byte[] attackPacket = new byte[] { (byte)creatureIndex, (byte)attackData.Target.Node.Idx, (byte)attackData.FromNode.Idx, (byte)attackData.Damage, (byte)(attackData.Stun ? 1 : 0), (byte)(attackData.IsBackstab ? 1 : 0) };
-		return attackPacket;
+		return new byte[] { (byte)creatureIndex, (byte)attackData.Target.Node.Idx, (byte)attackData.FromNode.Idx, (byte)attackData.Damage, (byte)(attackData.Stun ? 1 : 0), (byte)(attackData.IsBackstab ? 1 : 0) };
 	}
 
 	private IEnumerator MoveCreatureRoutine (Creature creature, TileNode target)
@@ -1653,15 +1652,15 @@ public class GameController : MonoBehaviour
 					owner.OnCreatureKilled(unit);
 					owner.LifeForce = Mathf.Clamp(owner.LifeForce - killScore, 0, owner.LifeForceMax);
 
-					GamePlayer player = Players.First(p => p != gameUnit.Owner);
+					GamePlayer opponent = Players.First(p => p != gameUnit.Owner);
 					if(gameUnit is Stronghold) {
-						player.Stats.NumberOfDestroyedStrongholds++;
+						opponent.Stats.NumberOfDestroyedStrongholds++;
 					} else {
-						player.Stats.NumberOfKilledCreatures++;
+						opponent.Stats.NumberOfKilledCreatures++;
 					}
 
 					if(owner.LifeForce <= 0) {
-						StartCoroutine(EndGameRoutine(player, gameUnit));
+						StartCoroutine(EndGameRoutine(opponent, gameUnit));
 					}
 					
 					if(UnitKilled != null)
