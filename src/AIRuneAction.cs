@@ -1,8 +1,7 @@
 using System.Collections;
 
 /// <summary>
-/// Casts one of the player's runes on a tile and waits until the cast has ended. (AIRuneAction.cs
-/// holds the rune behaviour and condition, so this action has its own file.)
+/// Casts one of the player's runes on a tile and waits until the cast has ended.
 /// </summary>
 public class AIRuneAction : AIAction
 {
