@@ -152,7 +152,7 @@ public class AIRuneBehavior : AIBehavior
 		}
 
 		// Defensive branch: favors enemies that threaten our units most, scaled by their attack
-		// power over 15 plus their best minimum damage times KILL_WEIGHT.
+		// power over 15 plus the most kills they could make times KILL_WEIGHT.
 		foreach (var creature in EnemyCreatures)
 		{
 			if (creature.IsShielded || !rune.IsValidCastNode(creature.Node))
@@ -160,7 +160,7 @@ public class AIRuneBehavior : AIBehavior
 				continue;
 			}
 
-			var maxPossibleDamage = 0;
+			var maxKills = 0;
 			foreach (var unit in Units)
 			{
 				if (!creature.CanAttack(unit))
@@ -168,19 +168,19 @@ public class AIRuneBehavior : AIBehavior
 					continue;
 				}
 
-				int minDamage;
-				int maxDamage;
-				GetCreatureMinAttackPower(creature, unit, out minDamage, out maxDamage);
-				if (minDamage > maxPossibleDamage)
+				int kills;
+				int damage;
+				GetCreatureMinAttackPower(creature, unit, out kills, out damage);
+				if (kills > maxKills)
 				{
-					maxPossibleDamage = minDamage;
+					maxKills = kills;
 				}
 			}
 
 			var action = new AIRuneAction(rune, creature.Node);
 			action.Cost = rune.RavenCost;
 			action.Weight = (int)(GetCreatureMinAttackPower(creature) / 15f * Weight);
-			action.Weight += maxPossibleDamage * KILL_WEIGHT;
+			action.Weight += maxKills * KILL_WEIGHT;
 			action.Weight += (int)((1f - (float)rune.RavenCost / RavenPower) * CostWeight);
 			actions.Add(action);
 		}
@@ -275,7 +275,7 @@ public class AIRuneBehavior : AIBehavior
 
 
 		var maxPossibleDamages = int.MinValue;
-		var totalAttackPower = 0;
+		var maxAttackKills = 0;
 		Creature maxAttackCreature = null;
 		GameUnit maxAttackUnit = null;
 
@@ -284,7 +284,7 @@ public class AIRuneBehavior : AIBehavior
 		foreach (var creature in EnemyCreatures)
 		{
 			var maxAttackPower = int.MinValue;
-			var localTotalAttackPower = 0;
+			var localMaxAttackKills = 0;
 			GameUnit localMaxAttackUnit = null;
 
 			foreach (var unit in Units)
@@ -294,15 +294,15 @@ public class AIRuneBehavior : AIBehavior
 					continue;
 				}
 
-				int minDamage;
-				int maxDamage;
-				GetCreatureMinAttackPower(creature, unit, out minDamage, out maxDamage);
+				int kills;
+				int damage;
+				GetCreatureMinAttackPower(creature, unit, out kills, out damage);
 
-				if (maxDamage > maxAttackPower)
+				if (damage > maxAttackPower)
 				{
-					maxAttackPower = maxDamage;
+					maxAttackPower = damage;
 					localMaxAttackUnit = unit;
-					localTotalAttackPower = minDamage;
+					localMaxAttackKills = kills;
 				}
 			}
 
@@ -314,7 +314,7 @@ public class AIRuneBehavior : AIBehavior
 			maxPossibleDamages = maxAttackPower;
 			maxAttackCreature = creature;
 			maxAttackUnit = localMaxAttackUnit;
-			totalAttackPower = localTotalAttackPower;
+			maxAttackKills = localMaxAttackKills;
 		}
 
 		if (maxAttackCreature == null)
@@ -340,7 +340,7 @@ public class AIRuneBehavior : AIBehavior
 
 			var action = new AIRuneAction(rune, node);
 			action.Cost = rune.RavenCost;
-			action.Weight = totalAttackPower * Weight;
+			action.Weight = maxAttackKills * Weight;
 			action.Weight += (int)((1f - (float)rune.RavenCost / RavenPower) * CostWeight);
 			return action;
 		}
