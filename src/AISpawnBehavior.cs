@@ -132,26 +132,23 @@ public class AISpawnBehavior : AIBehavior {
         spawnableCreatures = spawnableCreatures.OrderBy(c => Random.Range(0, 10000)).ToList();
 
         foreach (Creature creature in spawnableCreatures) {
-            // This is the loop variable for every creature type, not only healers.
-            Creature healerCreature = creature;
-
-            int creatureTypeCount = AIBehavior.Creatures.Count(c => c.Type == healerCreature.Type);
-            if (creatureTypeCount >= GetMaximumAmount(healerCreature.Type)) {
+            int creatureTypeCount = AIBehavior.Creatures.Count(c => c.Type == creature.Type);
+            if (creatureTypeCount >= GetMaximumAmount(creature.Type)) {
                 continue;
             }
 
             // The deck creature is given an owner, map and node for the trial placements so
             // GetNodes can run, and these are cleared again after scoring.
-            healerCreature.Owner = AIBehavior.Player;
-            healerCreature.MapNav = AIBehavior.Player.Map;
+            creature.Owner = AIBehavior.Player;
+            creature.MapNav = AIBehavior.Player.Map;
 
-            if (healerCreature.Type != UnitType.Healer) {
+            if (creature.Type != UnitType.Healer) {
                 foreach (TileNode spawnNode in spawnTiles) {
-                    healerCreature.Node = spawnNode;
+                    creature.Node = spawnNode;
 
                     List<TileNode> moveNodes;
                     List<TileNode> attackNodes;
-                    healerCreature.GetNodes(out moveNodes, out attackNodes, AIBehavior.Player.MaxPower);
+                    creature.GetNodes(out moveNodes, out attackNodes, AIBehavior.Player.MaxPower);
 
                     int blockingCount = 0;
 
@@ -163,7 +160,7 @@ public class AISpawnBehavior : AIBehavior {
 
                     int attackCounts = 0;
                     foreach (TileNode tileNode in attackNodes) {
-                        if (healerCreature.AttackType == AttackType.Healer) {
+                        if (creature.AttackType == AttackType.Healer) {
                             Creature playerCreature = tileNode.Units.FirstOrDefault() as Creature;
                             if (playerCreature == null || playerCreature.Owner != AIBehavior.Player) {
                                 continue;
@@ -184,15 +181,15 @@ public class AISpawnBehavior : AIBehavior {
                     // Fraction of the move range actually reachable; Max(1, ...) avoids dividing
                     // by zero for a creature with no move range. Example: 3 nodes with range 4
                     // gives 0.75, times 33.33 truncates to 24.
-                    float creatureMoveableNodes = 1f * moveNodes.Count / Mathf.Max(1, healerCreature.GetMoveRange(AIBehavior.Player.MaxPower));
+                    float creatureMoveableNodes = 1f * moveNodes.Count / Mathf.Max(1, creature.GetMoveRange(AIBehavior.Player.MaxPower));
                     // AttackWeight is truncated to 33 per target while BlockWeight is multiplied
                     // before rounding, so two blocks add 67. Each creature of the same type
                     // already owned subtracts MultipleCreaturesPenalty.
                     actions.Add(new AISpawnAction() {
-                        Creature = healerCreature,
+                        Creature = creature,
                         Player = AIBehavior.Player,
                         SpawnNode = spawnNode,
-                        Cost = healerCreature.RavenCost,
+                        Cost = creature.RavenCost,
                         Weight = attackCounts * (int) AttackWeight +
                                  Mathf.RoundToInt(blockingCount * BlockWeight) +
                                  (int) (creatureMoveableNodes * MoveWeight) -
@@ -204,7 +201,7 @@ public class AISpawnBehavior : AIBehavior {
                 foreach (TileNode spawnNode in spawnTiles) {
                     // Healers are scored by the own creatures they could reach from the tile,
                     // using the power left after their fixed attack cost.
-                    List<TileNode> nodes = spawnNode.GetNeighbours(ForwardRotation, healerCreature.AttackDirections, AIBehaviorTree.Current.Player.MaxPower - healerCreature.FixedAttackCost, healerCreature.MoveTileLayers, true);
+                    List<TileNode> nodes = spawnNode.GetNeighbours(ForwardRotation, creature.AttackDirections, AIBehaviorTree.Current.Player.MaxPower - creature.FixedAttackCost, creature.MoveTileLayers, true);
 
                     int healingCount = 0;
                     foreach (TileNode node in nodes) {
@@ -230,10 +227,10 @@ public class AISpawnBehavior : AIBehavior {
                     }
 
                     actions.Add(new AISpawnAction() {
-                        Creature = healerCreature,
+                        Creature = creature,
                         Player = AIBehavior.Player,
                         SpawnNode = spawnNode,
-                        Cost = healerCreature.RavenCost,
+                        Cost = creature.RavenCost,
                         Weight = healingCount * (int) AttackWeight +
                                  (int) (enemyCreatureBlockingCount / 2f * AttackWeight) -
                                  (creatureTypeCount * MultipleCreaturesPenalty)
@@ -241,9 +238,9 @@ public class AISpawnBehavior : AIBehavior {
                 }
             }
 
-            healerCreature.Node = null;
-            healerCreature.Owner = null;
-            healerCreature.MapNav = null;
+            creature.Node = null;
+            creature.Owner = null;
+            creature.MapNav = null;
         }
 
         if (actions.Count == 0) {
