@@ -163,8 +163,8 @@ public class AIAttackCondition : AIBehaviorCondition
 				// lies behind the target.
 				if (creature.Backstab)
 				{
-					var backstabNodes = creature.GetAttackFromNodes(enemy.Node);
-					foreach (var node in backstabNodes)
+					var attackFromNodes = creature.GetAttackFromNodes(enemy.Node);
+					foreach (var node in attackFromNodes)
 					{
 						if (creature.IsAttackingFromBehind(enemy.Node, node))
 						{

@@ -89,16 +89,16 @@ public class AIBehavior
 			return creature.MinDamage;
 		}
 		
-		int directionCount = 0;
+		int aoeDamage = 0;
 		for (int i = 0; i < 8; ++i)
 		{
 			if (((int)creature.AOEDirections & (1 << i))  != 0)
 			{
-				directionCount += creature.AOEDamage;
+				aoeDamage += creature.AOEDamage;
 			}
 		}
 		
-		return directionCount * creature.AOERange;
+		return aoeDamage * creature.AOERange;
     }
 	
     /// <summary>
@@ -235,10 +235,10 @@ public class AIBehavior
 			int backstabValue = 1;
 			if (creature.Backstab)
 			{
-				var attackNode = creature.GetAttackFromNodes(node);
-				foreach (var node2 in attackNode)
+				var attackFromNodes = creature.GetAttackFromNodes(node);
+				foreach (var attackFromNode in attackFromNodes)
 				{
-					if (creature.IsAttackingFromBehind(node, node2))
+					if (creature.IsAttackingFromBehind(node, attackFromNode))
 					{
 						backstabValue = creature.BackstabMultiplier;
 						break;
@@ -321,9 +321,9 @@ public class AIBehavior
 				if (!enemy.CanAttack(unit))
 					continue;
 
-				// Uses the average damage, not the minimum, despite the variable name.
-				int minDamage = (enemy.MinDamage + enemy.MaxDamage) / 2;
-				float killCount = Mathf.Clamp01((float)minDamage / unit.Hitpoints) * GetUnitMultiplicator(unit);
+				// Uses the average damage, not the minimum.
+				int averageDamage = (enemy.MinDamage + enemy.MaxDamage) / 2;
+				float killCount = Mathf.Clamp01((float)averageDamage / unit.Hitpoints) * GetUnitMultiplicator(unit);
 				
 				if (enemy.HasAOE)
 				{
