@@ -15,7 +15,7 @@ public class GUIRootTutorial : MonoBehaviour
     private GUIRootBattleground _gui;
     private GameController _gc;
     private Camera _guiCamera;
-    private Camera _camera;
+    private Camera _tutorialCamera;
     private Camera _mainCamera;
     private MonoBehaviour _fingerMono;
     private string _currentDialogEvent;
@@ -28,7 +28,7 @@ public class GUIRootTutorial : MonoBehaviour
         _gc.UnitSpawned += OnUnitSpawned;
 
         _guiCamera = _gui.GetComponentInChildren<Camera>();
-        _camera = GetComponentInChildren<Camera>();
+        _tutorialCamera = GetComponentInChildren<Camera>();
         _mainCamera = Camera.main;
         _fingerMono = FingerObject.AddComponent<MonoBehaviour>();
         _mapColliders = Game.Map.GetComponentsInChildren<Collider>();
@@ -1157,14 +1157,14 @@ public class GUIRootTutorial : MonoBehaviour
         PlayDialog(dialogEventName);
 
         yield return null;
-        var locText = string.Format("TUTORIAL_{0}", step);
+        var locKey = string.Format("TUTORIAL_{0}", step);
 
         // The mobile text is used only when a "_MOBILE" variant of the key exists; otherwise the
         // shared text is shown.
-        if (Platforms.IsMobilePlatform && Localization.Exists(locText + "_MOBILE"))
-            locText += "_MOBILE";
+        if (Platforms.IsMobilePlatform && Localization.Exists(locKey + "_MOBILE"))
+            locKey += "_MOBILE";
 
-        yield return StartCoroutine(ShowMessageBoxRoutine(Localization.Get(locText), enableContinue));
+        yield return StartCoroutine(ShowMessageBoxRoutine(Localization.Get(locKey), enableContinue));
 
         // With enableContinue false the routine returns at once and the voice keeps playing, so it
         // is stopped later by HideTutorialStep or by the next PlayDialog.
@@ -1273,18 +1273,18 @@ public class GUIRootTutorial : MonoBehaviour
         FingerAnimation.framesPerSecond = 8;
         FingerAnimation.ResetToBeginning();
 
-        // At 8 frames per second, t is 0.125 s, so the touch ring waits 0.125 s and then fades
-        // from 0.4 to 0 alpha and grows from 0.1 to full scale over 0.25 s.
-        var t = 1f / FingerAnimation.framesPerSecond;
+        // At 8 frames per second, frameTime is 0.125 s, so the touch ring waits 0.125 s and then
+        // fades from 0.4 to 0 alpha and grows from 0.1 to full scale over 0.25 s.
+        var frameTime = 1f / FingerAnimation.framesPerSecond;
 
-        var tween = TweenAlpha.Begin(FingerTouchSprite.gameObject, t * 2, 0.4f, 0);
-        tween.delay = t;
+        var tween = TweenAlpha.Begin(FingerTouchSprite.gameObject, frameTime * 2, 0.4f, 0);
+        tween.delay = frameTime;
         tween.method = UITweener.Method.EaseInOut;
 
         FingerTouchSprite.transform.localScale = Vector3.one * 0.1f;
-        var scale = TweenScale.Begin(FingerTouchSprite.gameObject, t * 2, Vector3.one);
-        scale.delay = t;
-        scale.method = UITweener.Method.EaseInOut;
+        var scaleTween = TweenScale.Begin(FingerTouchSprite.gameObject, frameTime * 2, Vector3.one);
+        scaleTween.delay = frameTime;
+        scaleTween.method = UITweener.Method.EaseInOut;
 
         while (FingerAnimation.isPlaying)
             yield return null;
@@ -1416,7 +1416,7 @@ public class GUIRootTutorial : MonoBehaviour
         // GUI points are carried across cameras through viewport space, so the finger lands on the
         // same screen spot in the tutorial camera's layer. z is zeroed to keep it on the UI plane.
         pos = guiCamera.WorldToViewportPoint(pos);
-        pos = _camera.ViewportToWorldPoint(pos);
+        pos = _tutorialCamera.ViewportToWorldPoint(pos);
         pos.z = 0;
 
         pos = FingerObject.transform.parent.InverseTransformPoint(pos);
@@ -1434,7 +1434,7 @@ public class GUIRootTutorial : MonoBehaviour
     private Vector3 WorldToFingerPosition(Vector3 pos)
     {
         pos = _mainCamera.WorldToViewportPoint(pos);
-        pos = _camera.ViewportToWorldPoint(pos);
+        pos = _tutorialCamera.ViewportToWorldPoint(pos);
         pos.z = 0;
 
         return pos;
