@@ -60,7 +60,7 @@ public class GUIPlayerPanel : MonoBehaviour
             LifeForceLabel.text = string.Format("{0}", player.LifeForce);
             // Fill runs 0 to 0.36 of the sprite, e.g. 30 of 60 life gives 0.18; a LifeForceMax of
             // zero would divide by zero.
-            _lifeForceFillAmount = (float)player.LifeForce / (float)player.LifeForceMax * 0.36f;
+            _lifeForceFillAmount = (float)player.LifeForce / player.LifeForceMax * 0.36f;
 
             Player.RavenPowerChanged += OnRavenPowerChanged;
             Player.MaxRavenPowerChanged += OnRavenPowerChanged;
@@ -101,17 +101,17 @@ public class GUIPlayerPanel : MonoBehaviour
         PowerMainLabel.text = string.Format("{0}", Player.Power);
         PowerSubLabel.text = string.Format("{0}", Player.MaxPower);
         // Same 0.36 scale as life force, e.g. 2 of 8 power gives 0.09; MaxPower must not be zero.
-        _ravenpowerFillAmount = (float)Player.Power / (float)Player.MaxPower * 0.36f;
+        _ravenpowerFillAmount = (float)Player.Power / Player.MaxPower * 0.36f;
 
         StartCoroutine(GameExtensions.Flash(PowerSprite, Color.white, 0.2f, UITweener.Method.Linear));
     }
 
-    private void UpdateCreatureCount(int units)
+    private void UpdateCreatureCount(int creatureCount)
     {
         // Toggles light up one per unit; units beyond the toggle count are not shown.
-        for (int a = 0; a < UnitToggles.Length; a++)
+        for (int i = 0; i < UnitToggles.Length; i++)
         {
-            UnitToggles[a].value = a < units;
+            UnitToggles[i].value = i < creatureCount;
         }
     }
 
@@ -233,7 +233,7 @@ public class GUIPlayerPanel : MonoBehaviour
         // change.
         SpawnLifeforceLossEffect();
         LifeForceLabel.text = string.Format("{0}", remainingLife);
-        _lifeForceFillAmount = (float)remainingLife / (float)Player.LifeForceMax * 0.36f;
+        _lifeForceFillAmount = (float)remainingLife / Player.LifeForceMax * 0.36f;
         yield break;
     }
 }
