@@ -90,21 +90,21 @@ public class GUIDirectionWidget : MonoBehaviour
 
 		if (CostModLabel != null && _creature != null)
 		{
-			float range = 1.0f;
+			float labelValue = 1.0f;
 			switch(DirectionType)
 			{
 				case DirectionTypes.Move:
-					range = _creature.MoveCostMod;
+					labelValue = _creature.MoveCostMod;
 					break;
 				case DirectionTypes.Attack:
-					range = _creature.AttackCostMod;
+					labelValue = _creature.AttackCostMod;
 					break;
 				case DirectionTypes.AOE:
-					range = _creature.AOERange;
+					labelValue = _creature.AOERange;
 					break;
 			}
 			// One decimal place, e.g. 1.25 shows as "1.3" and 2 as "2.0".
-			CostModLabel.text = string.Format("{0:0.0}", range);
+			CostModLabel.text = string.Format("{0:0.0}", labelValue);
 		}
 	}
 	#endregion
