@@ -71,8 +71,7 @@ public class GUISpellInfoWindow : MonoBehaviour
 
   private static string GetQuote(Rune spell)
   {
-    var text = string.Empty;
-    return text;
+    return string.Empty;
   }
 
   public void Hide()
