@@ -53,7 +53,7 @@ public class CameraController : MonoBehaviour
 
 	private CameraPlatformSetup _cameraPlatformSetup;
 
-	private float _x;
+	private float _rotationX;
 
 	private Vector3 _lookAt;
 
@@ -79,7 +79,7 @@ public class CameraController : MonoBehaviour
 	{
 		get
 		{
-			return _inputEnabled && base.enabled;
+			return _inputEnabled && enabled;
 		}
 		set
 		{
@@ -118,9 +118,9 @@ public class CameraController : MonoBehaviour
 	{
 		// Screen right and up are flattened onto the ground plane, so panning never changes
 		// height.
-		Vector3 normalized = new Vector3(CameraTransform.right.x, 0f, CameraTransform.right.z).normalized;
-		Vector3 normalized2 = new Vector3(CameraTransform.up.x, 0f, CameraTransform.up.z).normalized;
-		Vector3 wantedLookAt = WantedLookAt - _cameraPlatformSetup.PanSpeed * (normalized * deltaMove.x + normalized2 * deltaMove.y);
+		Vector3 flatRight = new Vector3(CameraTransform.right.x, 0f, CameraTransform.right.z).normalized;
+		Vector3 flatUp = new Vector3(CameraTransform.up.x, 0f, CameraTransform.up.z).normalized;
+		Vector3 wantedLookAt = WantedLookAt - _cameraPlatformSetup.PanSpeed * (flatRight * deltaMove.x + flatUp * deltaMove.y);
 		// A pan that would leave every boundary box is dropped outright, not clamped.
 		if (CameraMovementVolume.IsWithinBoundries(wantedLookAt))
 		{
@@ -162,31 +162,27 @@ public class CameraController : MonoBehaviour
 
 	private void UpdateRotation()
 	{
-		float wantedRotationY = WantedRotationY;
 		float y = CameraTransform.eulerAngles.y;
 		// LerpAngle takes the short way round 360, so rotation does not spin the long way.
-		y = Mathf.LerpAngle(y, wantedRotationY, _cameraPlatformSetup.RotationDamping * Time.deltaTime);
-		Quaternion rotation = Quaternion.Euler(_x, y, 0f);
-		CameraTransform.rotation = rotation;
+		y = Mathf.LerpAngle(y, WantedRotationY, _cameraPlatformSetup.RotationDamping * Time.deltaTime);
+		CameraTransform.rotation = Quaternion.Euler(_rotationX, y, 0f);
 	}
 
 	private void UpdateDistance()
 	{
 		// Damping times deltaTime: at 4 and 60 fps about 6.7% of the gap closes each frame.
-		float distance = Mathf.Lerp(_distance, WantedDistance, _cameraPlatformSetup.ZoomDamping * Time.deltaTime);
-		_distance = distance;
+		_distance = Mathf.Lerp(_distance, WantedDistance, _cameraPlatformSetup.ZoomDamping * Time.deltaTime);
 	}
 
 	private void UpdatePan()
 	{
-		Vector3 lookAt = Vector3.Lerp(_lookAt, WantedLookAt, _cameraPlatformSetup.PanDamping * Time.deltaTime);
-		_lookAt = lookAt;
+		_lookAt = Vector3.Lerp(_lookAt, WantedLookAt, _cameraPlatformSetup.PanDamping * Time.deltaTime);
 	}
 
 	private void OnUnitSpawned(GameController gameController, GameUnit gameUnit)
 	{
 		Creature creature = gameUnit as Creature;
-		if ((Object)creature != (Object)null)
+		if (creature != null)
 		{
 			creature.AttackStarted += OnAttackStarted;
 		}
@@ -200,7 +196,7 @@ public class CameraController : MonoBehaviour
 		IsAnimating = true;
 		InputEnabled = false;
 		_originalLookAt = WantedLookAt;
-		Target = ((Component)creature).transform;
+		Target = creature.transform;
 		_originalDistance = WantedDistance;
 		WantedDistance = _cameraPlatformSetup.MinDistance;
 		// These per-attack handlers are removed again in OnAttackFinished.
@@ -220,7 +216,7 @@ public class CameraController : MonoBehaviour
 		creature.ProjectileSpawned -= OnProjectileSpawned;
 		// Restores the view unless the target is alive in object terms but at 0 hitpoints; then it
 		// waits on the target's Killed event.
-		if (!((Object)creature.AttackTarget != (Object)null) || creature.AttackTarget.Hitpoints > 0 || creature.AttackTarget.IsDead)
+		if (creature.AttackTarget == null || creature.AttackTarget.Hitpoints > 0 || creature.AttackTarget.IsDead)
 		{
 			Target = null;
 			WantedLookAt = _originalLookAt;
@@ -230,7 +226,7 @@ public class CameraController : MonoBehaviour
 		}
 		else
 		{
-			Target = ((Component)creature.AttackTarget).transform;
+			Target = creature.AttackTarget.transform;
 			creature.AttackTarget.Killed += OnTargetKilled;
 		}
 	}
@@ -248,26 +244,26 @@ public class CameraController : MonoBehaviour
 	public void Awake()
 	{
 		// Must run before Start and the input handlers, all of which read _cameraPlatformSetup.
-		_cameraPlatformSetup = (Platforms.IsPhone ? IPhoneCameraSetup : IPadCameraSetup);
+		_cameraPlatformSetup = Platforms.IsPhone ? IPhoneCameraSetup : IPadCameraSetup;
 	}
 
 	public void Start()
 	{
 		InputEnabled = true;
-		if ((Object)CameraTransform == (Object)null)
+		if (CameraTransform == null)
 		{
-			CameraTransform = ((Component)Camera.main).transform;
+			CameraTransform = Camera.main.transform;
 		}
 		CameraTransform.rotation = Quaternion.Euler(_cameraPlatformSetup.StartXRot, _cameraPlatformSetup.StartYRot, 0f);
-		_x = CameraTransform.rotation.eulerAngles.x;
+		_rotationX = CameraTransform.rotation.eulerAngles.x;
 		// Pitch is kept at least 1 degree so the camera stays above a flat view.
-		if (_x < 1f)
+		if (_rotationX < 1f)
 		{
-			_x = 1f;
+			_rotationX = 1f;
 		}
 		WantedDistance = StartDistance;
 		WantedRotationY = CameraTransform.eulerAngles.y;
-		if ((Object)Target != (Object)null)
+		if (Target != null)
 		{
 			_lookAt = Target.position;
 		}
@@ -277,7 +273,7 @@ public class CameraController : MonoBehaviour
 	public void LateUpdate()
 	{
 		// A target overrides any pan goal every frame.
-		if ((Object)Target != (Object)null)
+		if (Target != null)
 		{
 			WantedLookAt = Target.position;
 		}
@@ -297,7 +293,7 @@ public class CameraController : MonoBehaviour
 		}
 		CameraTransform.position = position;
 		CameraTransform.LookAt(_lookAt);
-		if ((Object)_cameraPlatformSetup.LookAtIndicator != (Object)null)
+		if (_cameraPlatformSetup.LookAtIndicator != null)
 		{
 			_cameraPlatformSetup.LookAtIndicator.transform.position = _lookAt + Vector3.up;
 		}
@@ -320,7 +316,7 @@ public class CameraController : MonoBehaviour
 			{
 				// Pinch delta is negated: fingers apart shrink the distance, so the camera moves
 				// in.
-				Zoom(0f - FingerGesturesExtensions.Centimeters(gesture.Delta));
+				Zoom(-gesture.Delta.Centimeters());
 			}
 			break;
 		case ContinuousGesturePhase.Ended:
@@ -341,7 +337,7 @@ public class CameraController : MonoBehaviour
 			break;
 		case ContinuousGesturePhase.Updated:
 		{
-			Vector2 deltaMove = FingerGesturesExtensions.Centimeters(gesture.DeltaMove);
+			Vector2 deltaMove = gesture.DeltaMove.Centimeters();
 			Pan(deltaMove);
 			break;
 		}

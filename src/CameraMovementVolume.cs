@@ -45,7 +45,7 @@ public class CameraMovementVolume : MonoBehaviour
 			set
 			{
 				// Unchanged positions skip rebuilding the plane.
-				if (!(_position == value))
+				if (_position != value)
 				{
 					_position = value;
 					// Uses the plane's current normal, not _normal, which can differ until
@@ -78,7 +78,7 @@ public class CameraMovementVolume : MonoBehaviour
 	[SerializeField]
 	private List<MovementPlane> _planes;
 
-	private List<Bounds> _boundries;
+	private List<Bounds> _boundaries;
 
 	public int NumberOfPlanes => (_planes != null) ? _planes.Count : 0;
 
@@ -106,14 +106,14 @@ public class CameraMovementVolume : MonoBehaviour
 	public static bool IsWithinBoundries(Vector3 position)
 	{
 		// With no volume or no boundaries set up, every position is allowed.
-		if ((Object)Instance == (Object)null || Instance._boundries == null)
+		if (Instance == null || Instance._boundaries == null)
 		{
 			return true;
 		}
 		// A unit-sized box around the point, so it passes when within about half a unit of any
 		// boundary.
-		Bounds boundries = new Bounds(position, Vector3.one);
-		return Instance._boundries.Any((Bounds b) => b.Intersects(boundries));
+		Bounds box = new Bounds(position, Vector3.one);
+		return Instance._boundaries.Any((Bounds b) => b.Intersects(box));
 	}
 
 	public static bool CheckPlanes(ref Vector3 position, out Vector3 offset)
@@ -121,7 +121,7 @@ public class CameraMovementVolume : MonoBehaviour
 		// Offset holds Vector3.one whenever the result is false; callers must check the return
 		// value.
 		offset = Vector3.one;
-		if ((Object)Instance == (Object)null || Instance._planes == null)
+		if (Instance == null || Instance._planes == null)
 		{
 			return false;
 		}
@@ -150,21 +150,20 @@ public class CameraMovementVolume : MonoBehaviour
 	public void Awake()
 	{
 		// Only one volume may exist; extras destroy their whole GameObject.
-		if ((Object)Instance != (Object)null)
+		if (Instance != null)
 		{
-			Debug.LogWarning((object)"Already a CameraMovementVolume in scene!");
-			Object.Destroy((Object)((Component)this).gameObject);
+			Debug.LogWarning("Already a CameraMovementVolume in scene!");
+			Destroy(gameObject);
 			return;
 		}
 		Instance = this;
-		_boundries = new List<Bounds>();
-		Collider[] componentsInChildren = ((Component)this).GetComponentsInChildren<Collider>();
-		foreach (Collider val in componentsInChildren)
+		_boundaries = new List<Bounds>();
+		foreach (Collider boundary in GetComponentsInChildren<Collider>())
 		{
 			// Bounds are read in world space once, then the colliders are destroyed so they cause
 			// no physics; later moves are ignored.
-			_boundries.Add(val.bounds);
-			Object.Destroy((Object)val);
+			_boundaries.Add(boundary.bounds);
+			Destroy(boundary);
 		}
 		if (_planes == null)
 		{
@@ -180,10 +179,10 @@ public class CameraMovementVolume : MonoBehaviour
 
 	public void OnDestroy()
 	{
-		if ((Object)Instance == (Object)this)
+		if (Instance == this)
 		{
 			Instance = null;
-			_boundries = null;
+			_boundaries = null;
 		}
 	}
 
@@ -197,14 +196,14 @@ public class CameraMovementVolume : MonoBehaviour
 		foreach (MovementPlane plane in _planes)
 		{
 			Vector3 position = plane.Position;
-			Quaternion quaternion = Quaternion.FromToRotation(Vector3.up, plane.Normal);
-			Vector3 vector = quaternion * Vector3.left;
-			Vector3 vector2 = quaternion * Vector3.forward;
+			Quaternion rotation = Quaternion.FromToRotation(Vector3.up, plane.Normal);
+			Vector3 left = rotation * Vector3.left;
+			Vector3 forward = rotation * Vector3.forward;
 			// Editor outline: a 20 by 20 square with both diagonals on each plane.
-			Vector3 corner1 = position + vector * 10f - vector2 * 10f;
-			Vector3 corner2 = position + vector * 10f + vector2 * 10f;
-			Vector3 corner3 = position - vector * 10f + vector2 * 10f;
-			Vector3 corner4 = position - vector * 10f - vector2 * 10f;
+			Vector3 corner1 = position + left * 10f - forward * 10f;
+			Vector3 corner2 = position + left * 10f + forward * 10f;
+			Vector3 corner3 = position - left * 10f + forward * 10f;
+			Vector3 corner4 = position - left * 10f - forward * 10f;
 			Gizmos.DrawLine(corner1, corner2);
 			Gizmos.DrawLine(corner2, corner3);
 			Gizmos.DrawLine(corner3, corner4);
