@@ -96,18 +96,18 @@ public static class CompetitionManager
 
     public static void CheckAndUpdateCompetitions()
     {
-        var list = new List<Competition>();
-        foreach (Competition player in Competitions)
+        var changed = new List<Competition>();
+        foreach (Competition competition in Competitions)
         {
-            if (!player.HasChanges || !player.IsAchived) continue;
+            if (!competition.HasChanges || !competition.IsAchived) continue;
             // NetworkState is set before the request is sent; UpdateCompetitions clears it again
             // when nothing is sent or the upload fails.
-            player.NetworkState = true;
-            list.Add(player);
+            competition.NetworkState = true;
+            changed.Add(competition);
         }
 
-        if (list.Count == 0) return;
-        UpdateCompetitions(list);
+        if (changed.Count == 0) return;
+        UpdateCompetitions(changed);
     }
 
     public static Competition GetCompetition(string name) { return Competitions.FirstOrDefault(c => c.Name == name); }
@@ -309,11 +309,11 @@ public static class CompetitionManager
         }
 
         //Resend uploaded competitions
-        foreach (Competition player in Competitions)
+        foreach (Competition unsynced in Competitions)
         {
-            if (!player.HasChanges || !player.IsAchived || competitions.Contains(player)) continue;
-            player.NetworkState = true;
-            competitions.Add(player);
+            if (!unsynced.HasChanges || !unsynced.IsAchived || competitions.Contains(unsynced)) continue;
+            unsynced.NetworkState = true;
+            competitions.Add(unsynced);
         }
 
         if (competitions.Count == 0) return;
@@ -338,8 +338,8 @@ public static class CompetitionManager
 
             Debug.Log(item.Key);
 
-            foreach (string item2 in item.Value)
-                Debug.Log(item2);
+            foreach (string message in item.Value)
+                Debug.Log(message);
         }
     }
 
