@@ -65,18 +65,18 @@ public class BuildInfo : ScriptableObject
         minorVersion = 0;
         patchVersion = 0;
         string[] versionSplit = versionString.Split(new char[] { '.' });
-        int num;
-        if (versionSplit.Length > 0 && int.TryParse(versionSplit[0], out num))
+        int part;
+        if (versionSplit.Length > 0 && int.TryParse(versionSplit[0], out part))
         {
-            majorVersion = num;
+            majorVersion = part;
         }
-        if (versionSplit.Length > 1 && int.TryParse(versionSplit[1], out num))
+        if (versionSplit.Length > 1 && int.TryParse(versionSplit[1], out part))
         {
-            minorVersion = num;
+            minorVersion = part;
         }
-        if (versionSplit.Length > 2 && int.TryParse(versionSplit[2], out num))
+        if (versionSplit.Length > 2 && int.TryParse(versionSplit[2], out part))
         {
-            patchVersion = num;
+            patchVersion = part;
         }
     }
 
@@ -136,13 +136,13 @@ public class BuildInfo : ScriptableObject
         GetVersions(version, out majorVersion, out minorVersion, out patchVersion);
         // Each part is zero-padded to three digits, so 1.2.3 becomes "001002003" and parses to
         // 1002003; a part above 999 takes more digits.
-        string builder = string.Format("{0:000}{1:000}{2:000}", majorVersion, minorVersion, patchVersion);
-        int num;
+        string paddedVersion = string.Format("{0:000}{1:000}{2:000}", majorVersion, minorVersion, patchVersion);
+        int versionID;
         // Results beyond int range, such as any major version of 2148 or more, fail to parse and
         // yield 0.
-        if (int.TryParse(builder, out num))
+        if (int.TryParse(paddedVersion, out versionID))
         {
-            return num;
+            return versionID;
         }
         return 0;
     }
