@@ -52,7 +52,7 @@ public class GUIWarlordSelect : MonoBehaviour
 	{
 		// Re-selecting the current warlord is a no-op, so Update can call this every frame without
 		// resending the network packet.
-		if (!(_selectedWarlord == warlord))
+		if (_selectedWarlord != warlord)
 		{
 			_selectedWarlord = warlord;
 			Warlord = warlord;
@@ -64,9 +64,9 @@ public class GUIWarlordSelect : MonoBehaviour
 			// Game.Player2Warlord is set to elsewhere.
 			if (PlayerSide == 1 && Game.GameMode == GameMode.Multiplayer)
 			{
-				GameNetworkPacket gameNetworkPacket = new GameNetworkPacket(PacketType.SelectWarlord);
-				gameNetworkPacket.Write((byte)warlord.Id);
-				Game.Network.Send(gameNetworkPacket);
+				GameNetworkPacket packet = new GameNetworkPacket(PacketType.SelectWarlord);
+				packet.Write((byte)warlord.Id);
+				Game.Network.Send(packet);
 			}
 		}
 	}
@@ -74,24 +74,24 @@ public class GUIWarlordSelect : MonoBehaviour
 	private void SelectNext()
 	{
 		// IndexOf returns -1 when nothing is selected, so Next then starts at index 0.
-		int num = Game.Warlords.IndexOf(_selectedWarlord) + 1;
-		if (num >= Game.Warlords.Count)
+		int next = Game.Warlords.IndexOf(_selectedWarlord) + 1;
+		if (next >= Game.Warlords.Count)
 		{
-			num = 0;
+			next = 0;
 		}
-		SelectWarlord(Game.Warlords[num]);
+		SelectWarlord(Game.Warlords[next]);
 	}
 
 	private void SelectPrevious()
 	{
 		// Wraps from the first entry to the last; an unselected warlord (-1) also lands on the
 		// last.
-		int num = Game.Warlords.IndexOf(_selectedWarlord) - 1;
-		if (num < 0)
+		int previous = Game.Warlords.IndexOf(_selectedWarlord) - 1;
+		if (previous < 0)
 		{
-			num = Game.Warlords.Count - 1;
+			previous = Game.Warlords.Count - 1;
 		}
-		SelectWarlord(Game.Warlords[num]);
+		SelectWarlord(Game.Warlords[previous]);
 	}
 
 	private void SetNameLabel()
