@@ -111,9 +111,9 @@ public class CameraOcclusionCuller : MonoBehaviour
 
                     // RaycastAll returns every hit along the ray, not just the nearest, so
                     // everything on the mask in that direction fades.
-                    var hit = Physics.RaycastAll(ray, float.MaxValue, LayerMask);
+                    var rayHits = Physics.RaycastAll(ray, float.MaxValue, LayerMask);
 
-                    foreach (RaycastHit hitInfo in hit)
+                    foreach (RaycastHit hitInfo in rayHits)
                     {
                         MakeTransparent(hitInfo.transform);
                     }

@@ -13,13 +13,13 @@ public class GUICompetitionInfoListItem : TUIListItem
 	/// </summary>
 	protected override void OnDataChanged(object data)
 	{
-		var conpetitionInfo = (data as CampaignNode.CompetitionInfo);
-		if (conpetitionInfo != null)
+		var competitionInfo = data as CampaignNode.CompetitionInfo;
+		if (competitionInfo != null)
 		{
-			_drawDateLabel.text = conpetitionInfo.DrawDate;
+			_drawDateLabel.text = competitionInfo.DrawDate;
 			_prizeInfoLabel.text = string.Format("Concert ticket and after party pass {0} {1}\nSigned copy Images and Words Vinyl",
-													conpetitionInfo.ShowVenue,
-													conpetitionInfo.ShowDate);
+													competitionInfo.ShowVenue,
+													competitionInfo.ShowDate);
 		}
 	}
 	#endregion

@@ -28,17 +28,17 @@ public class GUITextureListItem : TUIListItem
   /// </summary>
   public int GetIndex()
   {
-    var index = 0;
+    var inactiveBefore = 0;
     for (var i = 0; i < transform.parent.childCount; ++i)
     {
       var child = transform.parent.GetChild(i);
       if (!child.gameObject.activeSelf)
       {
-        index++;
+        inactiveBefore++;
       }
       else if (child == transform)
       {
-        return i - index;
+        return i - inactiveBefore;
       }
     }
 
