@@ -9,7 +9,7 @@ using UnityEngine;
 public class CameraOcclusionCuller : MonoBehaviour
 {
     /// <summary>
-    /// Fade and Disable are declared here, but the shown code always makes objects transparent.
+    /// Fade and Disable are declared here, but objects are always made transparent.
     /// </summary>
     public enum CullMethods
     {
@@ -35,7 +35,7 @@ public class CameraOcclusionCuller : MonoBehaviour
     /// <summary>
     /// Makes the specified transform and it's children transparent.
     /// </summary>
-    /// <param name="t">The transfrom to make transparent.</param>
+    /// <param name="t">The transform to make transparent.</param>
     private void MakeTransparent(Transform t)
     {
         Renderer renderer = t.renderer;

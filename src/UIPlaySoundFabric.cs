@@ -22,7 +22,7 @@ public class UIPlaySoundFabric : MonoBehaviour
 	{
 		// Hover out and press release share handlers with their opposite state, told apart by the
 		// bool.
-		if (base.enabled && ((isOver && trigger == Trigger.OnMouseOver) || (!isOver && trigger == Trigger.OnMouseOut)))
+		if (enabled && ((isOver && trigger == Trigger.OnMouseOver) || (!isOver && trigger == Trigger.OnMouseOut)))
 		{
 			PlaySoundTrigger.PlaySoundEvent(audioEvent);
 		}
@@ -30,7 +30,7 @@ public class UIPlaySoundFabric : MonoBehaviour
 
 	private void OnPress(bool isPressed)
 	{
-		if (base.enabled && ((isPressed && trigger == Trigger.OnPress) || (!isPressed && trigger == Trigger.OnRelease)))
+		if (enabled && ((isPressed && trigger == Trigger.OnPress) || (!isPressed && trigger == Trigger.OnRelease)))
 		{
 			PlaySoundTrigger.PlaySoundEvent(audioEvent);
 		}
@@ -38,7 +38,7 @@ public class UIPlaySoundFabric : MonoBehaviour
 
 	private void OnClick()
 	{
-		if (base.enabled && trigger == Trigger.OnClick)
+		if (enabled && trigger == Trigger.OnClick)
 		{
 			PlaySoundTrigger.PlaySoundEvent(audioEvent);
 		}
