@@ -104,7 +104,7 @@ namespace UnityEngine
             _sceneBuilders.Clear();
             Resources.ClearCache();
             PlayerPrefs.Reload();
-            Random.InitState(12345);
+            Random.InitState(Random.DefaultSeed);
             Time.Reset();
             Input.EndFrame();
             Errors.Clear();

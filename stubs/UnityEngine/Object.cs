@@ -144,7 +144,6 @@ namespace UnityEngine
         {
             if (_fieldCache.TryGetValue(type, out var cached)) return cached;
             var list = new List<FieldInfo>();
-            bool stubType = type.Assembly == typeof(Object).Assembly;
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component)
                  && t != typeof(Object) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
             {
