@@ -135,11 +135,7 @@ public static partial class Scenes
         panel.EndTurnTweener = panel.EndTurnButton.AddComponent<GUIIdleTweener>();
         panel.EndTurnTweener.IdleTime = 5f;
         panel.UnitsParent = Kit.Child(go, "Units").transform;
-        panel.UnitToggles = Enumerable.Range(1, 6).Select(i =>
-        {
-            var toggle = Kit.Child(panel.UnitsParent.gameObject, "Unit" + i).AddComponent<UIToggle>();
-            return toggle;
-        }).ToArray();
+        panel.UnitToggles = Enumerable.Range(1, 6).Select(i => Kit.Child(panel.UnitsParent.gameObject, "Unit" + i).AddComponent<UIToggle>()).ToArray();
         return panel;
     }
 

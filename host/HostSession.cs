@@ -90,8 +90,7 @@ public class HostSession
                 input.value = string.Join(" ", parts.Skip(2));
                 return true;
             case "answer":
-                var popup = AndroidNativePopups.Current;
-                if (popup == null || !AndroidNativePopups.Answer(arg)) _out.WriteLine("nothing to answer " + arg);
+                if (!AndroidNativePopups.Answer(arg)) _out.WriteLine("nothing to answer " + arg);
                 return true;
             default:
                 _out.WriteLine("unknown command: " + command);

@@ -129,8 +129,7 @@ public class GooglePlayManager
             Debug.LogWarning("[Google Play] Achievement " + id + " not unlocked: not signed in");
             return;
         }
-        var unlocked = Unlocked();
-        if (unlocked.Contains(id)) return;
+        if (Unlocked().Contains(id)) return;
         File.AppendAllLines(AchievementsFile(), new[] { id });
         Debug.Log("[Google Play] Achievement unlocked: " + id);
     }
