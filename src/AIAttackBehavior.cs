@@ -714,7 +714,7 @@ public class AIAttackBehavior : AIBehavior
     {
         // Example with nodesXCount 7: index 40 lies on line 5. For side 1 the zero line is 0,
         // giving 1 - 5/7, about 0.29; for the other side it is 8, giving 1 - 3/7, about 0.57.
-        var playerZeroLine = Player.PlayerSide == PlayerSideType.LEFT ? 0 : 8;
+        var playerZeroLine = Player.PlayerSide == 1 ? 0 : 8;
         var curLine = node.Idx/node.MapNav.nodesXCount;
         return 1 - Mathf.Clamp01(Mathf.Abs(playerZeroLine - curLine) / 7.0f);
     }

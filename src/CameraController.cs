@@ -53,7 +53,7 @@ public class CameraController : MonoBehaviour
 
 	private CameraPlatformSetup _cameraPlatformSetup;
 
-	private float _rotationX;
+	private float _x;
 
 	private Vector3 _lookAt;
 
@@ -165,7 +165,7 @@ public class CameraController : MonoBehaviour
 		float y = CameraTransform.eulerAngles.y;
 		// LerpAngle takes the short way round 360, so rotation does not spin the long way.
 		y = Mathf.LerpAngle(y, WantedRotationY, _cameraPlatformSetup.RotationDamping * Time.deltaTime);
-		CameraTransform.rotation = Quaternion.Euler(_rotationX, y, 0f);
+		CameraTransform.rotation = Quaternion.Euler(_x, y, 0f);
 	}
 
 	private void UpdateDistance()
@@ -255,11 +255,11 @@ public class CameraController : MonoBehaviour
 			CameraTransform = Camera.main.transform;
 		}
 		CameraTransform.rotation = Quaternion.Euler(_cameraPlatformSetup.StartXRot, _cameraPlatformSetup.StartYRot, 0f);
-		_rotationX = CameraTransform.rotation.eulerAngles.x;
+		_x = CameraTransform.rotation.eulerAngles.x;
 		// Pitch is kept at least 1 degree so the camera stays above a flat view.
-		if (_rotationX < 1f)
+		if (_x < 1f)
 		{
-			_rotationX = 1f;
+			_x = 1f;
 		}
 		WantedDistance = StartDistance;
 		WantedRotationY = CameraTransform.eulerAngles.y;

@@ -78,7 +78,7 @@ public class CameraMovementVolume : MonoBehaviour
 	[SerializeField]
 	private List<MovementPlane> _planes;
 
-	private List<Bounds> _boundaries;
+	private List<Bounds> _boundries;
 
 	public int NumberOfPlanes => (_planes != null) ? _planes.Count : 0;
 
@@ -106,14 +106,14 @@ public class CameraMovementVolume : MonoBehaviour
 	public static bool IsWithinBoundries(Vector3 position)
 	{
 		// With no volume or no boundaries set up, every position is allowed.
-		if (Instance == null || Instance._boundaries == null)
+		if (Instance == null || Instance._boundries == null)
 		{
 			return true;
 		}
 		// A unit-sized box around the point, so it passes when within about half a unit of any
 		// boundary.
 		Bounds box = new Bounds(position, Vector3.one);
-		return Instance._boundaries.Any((Bounds b) => b.Intersects(box));
+		return Instance._boundries.Any((Bounds b) => b.Intersects(box));
 	}
 
 	public static bool CheckPlanes(ref Vector3 position, out Vector3 offset)
@@ -157,12 +157,12 @@ public class CameraMovementVolume : MonoBehaviour
 			return;
 		}
 		Instance = this;
-		_boundaries = new List<Bounds>();
+		_boundries = new List<Bounds>();
 		foreach (Collider boundary in GetComponentsInChildren<Collider>())
 		{
 			// Bounds are read in world space once, then the colliders are destroyed so they cause
 			// no physics; later moves are ignored.
-			_boundaries.Add(boundary.bounds);
+			_boundries.Add(boundary.bounds);
 			Destroy(boundary);
 		}
 		if (_planes == null)
@@ -182,7 +182,7 @@ public class CameraMovementVolume : MonoBehaviour
 		if (Instance == this)
 		{
 			Instance = null;
-			_boundaries = null;
+			_boundries = null;
 		}
 	}
 

@@ -106,12 +106,12 @@ public class GUIPlayerPanel : MonoBehaviour
         StartCoroutine(GameExtensions.Flash(PowerSprite, Color.white, 0.2f, UITweener.Method.Linear));
     }
 
-    private void UpdateCreatureCount(int creatureCount)
+    private void UpdateCreatureCount(int units)
     {
         // Toggles light up one per unit; units beyond the toggle count are not shown.
         for (int i = 0; i < UnitToggles.Length; i++)
         {
-            UnitToggles[i].value = i < creatureCount;
+            UnitToggles[i].value = i < units;
         }
     }
 

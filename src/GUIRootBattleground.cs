@@ -416,7 +416,7 @@ public class GUIRootBattleground : MonoBehaviour
 		// side 1 and played forward otherwise.
 		if (Platforms.IsiOS && Game.IsCustomGameHumanVsHuman && currentPlayer != null && !Game.FlipScreen)
 		{
-			if (currentPlayer.PlayerSide == PlayerSide.Blue)
+			if (currentPlayer.PlayerSide == 1)
 			{
 				TweenBottomPanel.PlayReverse();
 			}

@@ -15,7 +15,7 @@ public class GUIRootTutorial : MonoBehaviour
     private GUIRootBattleground _gui;
     private GameController _gc;
     private Camera _guiCamera;
-    private Camera _tutorialCamera;
+    private Camera _camera;
     private Camera _mainCamera;
     private MonoBehaviour _fingerMono;
     private string _currentDialogEvent;
@@ -28,7 +28,7 @@ public class GUIRootTutorial : MonoBehaviour
         _gc.UnitSpawned += OnUnitSpawned;
 
         _guiCamera = _gui.GetComponentInChildren<Camera>();
-        _tutorialCamera = GetComponentInChildren<Camera>();
+        _camera = GetComponentInChildren<Camera>();
         _mainCamera = Camera.main;
         _fingerMono = FingerObject.AddComponent<MonoBehaviour>();
         _mapColliders = Game.Map.GetComponentsInChildren<Collider>();
@@ -1416,7 +1416,7 @@ public class GUIRootTutorial : MonoBehaviour
         // GUI points are carried across cameras through viewport space, so the finger lands on the
         // same screen spot in the tutorial camera's layer. z is zeroed to keep it on the UI plane.
         pos = guiCamera.WorldToViewportPoint(pos);
-        pos = _tutorialCamera.ViewportToWorldPoint(pos);
+        pos = _camera.ViewportToWorldPoint(pos);
         pos.z = 0;
 
         pos = FingerObject.transform.parent.InverseTransformPoint(pos);
@@ -1434,7 +1434,7 @@ public class GUIRootTutorial : MonoBehaviour
     private Vector3 WorldToFingerPosition(Vector3 pos)
     {
         pos = _mainCamera.WorldToViewportPoint(pos);
-        pos = _tutorialCamera.ViewportToWorldPoint(pos);
+        pos = _camera.ViewportToWorldPoint(pos);
         pos.z = 0;
 
         return pos;
