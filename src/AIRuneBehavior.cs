@@ -230,7 +230,7 @@ public class AIRuneBehavior : AIBehavior
 			action.Cost = rune.RavenCost;
 			// Defensive healing favors the most wounded: 2 of 8 start hitpoints with Weight 50
 			// gives 37.
-			action.Weight = (int)((1f - (float)creature.Hitpoints / (float)creature.StartHitpoints) * Weight);
+			action.Weight = (int)((1f - (float)creature.Hitpoints / creature.StartHitpoints) * Weight);
 			action.Weight += (int)((1f - (float)rune.RavenCost / RavenPower) * CostWeight);
 			actions.Add(action);
 		}
@@ -258,7 +258,7 @@ public class AIRuneBehavior : AIBehavior
 
 			var action = new AIRuneAction(rune, creature.Node);
 			action.Cost = rune.RavenCost;
-			action.Weight = (int)((1f - (float)creature.Hitpoints / (float)creature.StartHitpoints) * Weight);
+			action.Weight = (int)((1f - (float)creature.Hitpoints / creature.StartHitpoints) * Weight);
 			action.Weight += (int)((1f - (float)rune.RavenCost / RavenPower) * CostWeight);
 			actions.Add(action);
 		}
@@ -374,7 +374,7 @@ public class AIRuneBehavior : AIBehavior
 				minMoves = creature.MoveNodes.Count;
 				// Ratio of reachable nodes to move range at full power: 3 nodes over range 6 adds
 				// 0.5 * Weight.
-				maxRatio = (float)minMoves / (float)range;
+				maxRatio = (float)minMoves / range;
 				minMoveTile = creature.Node;
 			}
 
@@ -385,7 +385,7 @@ public class AIRuneBehavior : AIBehavior
 
 			var action = new AIRuneAction(rune, minMoveTile);
 			action.Cost = rune.RavenCost;
-			action.Weight = (int)((1f - (float)rune.RavenCost / (float)RavenPower) * CostWeight);
+			action.Weight = (int)((1f - (float)rune.RavenCost / RavenPower) * CostWeight);
 			action.Weight += (int)(maxRatio * Weight);
 			return action;
 		}
@@ -416,7 +416,7 @@ public class AIRuneBehavior : AIBehavior
 
 			var action = new AIRuneAction(rune, maxAttackTile);
 			action.Cost = rune.RavenCost;
-			action.Weight = (int)((1f - (float)rune.RavenCost / (float)RavenPower) * CostWeight);
+			action.Weight = (int)((1f - (float)rune.RavenCost / RavenPower) * CostWeight);
 			action.Weight += (int)(maxAttack / 15f * Weight);
 			return action;
 		}

@@ -94,7 +94,7 @@ public class AISpawnBehavior : AIBehavior {
         // Despite the list name, this keeps Standard and SpellCaster attackers only; other attack
         // types are never counted for blocking.
         List<Creature> enemyRangedCreatures = AIBehavior.EnemyCreatures.Where(c => c.AttackType == AttackType.Standard || c.AttackType == AttackType.SpellCaster).ToList();
-        List<GameUnit> enemyStrongholds = AIBehavior.Units.Where(u => u.Type == UnitType.Stronghold).ToList();
+        List<GameUnit> strongholds = AIBehavior.Units.Where(u => u.Type == UnitType.Stronghold).ToList();
         Dictionary<Creature, TileNode> enemyRangedCreatureCanHit = new Dictionary<Creature, TileNode>();
 
         // For each such enemy, keep only the cheapest tile from which it can hit one of the
@@ -103,21 +103,21 @@ public class AISpawnBehavior : AIBehavior {
             int minimumCost = int.MaxValue;
             TileNode minimumCostNode = null;
 
-            foreach (Stronghold enemyStronghold in enemyStrongholds) {
-                if (!rangedEnemyCreature.CanAttack(enemyStronghold)) {
+            foreach (Stronghold stronghold in strongholds) {
+                if (!rangedEnemyCreature.CanAttack(stronghold)) {
                     continue;
                 }
 
-                TileNode attackToNode = rangedEnemyCreature.GetAttackFromNode(enemyStronghold.Node);
+                TileNode attackFromNode = rangedEnemyCreature.GetAttackFromNode(stronghold.Node);
 
-                if (attackToNode == null) {
+                if (attackFromNode == null) {
                     continue;
                 }
 
-                int attackCost = rangedEnemyCreature.GetAttackCost(enemyStronghold.Node, attackToNode);
+                int attackCost = rangedEnemyCreature.GetAttackCost(stronghold.Node, attackFromNode);
                 if (attackCost < minimumCost) {
                     minimumCost = attackCost;
-                    minimumCostNode = attackToNode;
+                    minimumCostNode = attackFromNode;
                 }
             }
 
@@ -213,7 +213,7 @@ public class AISpawnBehavior : AIBehavior {
                         ++healingCount;
                     }
 
-                    int enemyCreatureBlockingCount = 0;
+                    int neighbourCount = 0;
                     // Counts own creatures on neighbouring tiles at range 1; each counts as half
                     // of AttackWeight, so 3 neighbours add (int)(1.5 * 33.3) = 49.
                     nodes = spawnNode.GetAllInRangeWithUnits(1);
@@ -223,7 +223,7 @@ public class AISpawnBehavior : AIBehavior {
                             continue;
                         }
 
-                        ++enemyCreatureBlockingCount;
+                        ++neighbourCount;
                     }
 
                     actions.Add(new AISpawnAction() {
@@ -232,7 +232,7 @@ public class AISpawnBehavior : AIBehavior {
                         SpawnNode = spawnNode,
                         Cost = creature.RavenCost,
                         Weight = healingCount * (int) AttackWeight +
-                                 (int) (enemyCreatureBlockingCount / 2f * AttackWeight) -
+                                 (int) (neighbourCount / 2f * AttackWeight) -
                                  (creatureTypeCount * MultipleCreaturesPenalty)
                     });
                 }

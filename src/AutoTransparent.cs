@@ -37,8 +37,7 @@ public class AutoTransparent : MonoBehaviour
 			return;
 		}
 		_materials = renderer.materials;
-		Material[] materials = _materials;
-		foreach (Material material in materials)
+		foreach (Material material in _materials)
 		{
 			_shaders.Add(material.shader);
 			// One color is saved per material (a blank one where there is no _Color), so the
@@ -53,8 +52,7 @@ public class AutoTransparent : MonoBehaviour
 		// Alpha starts at 0 and rises toward 1.
 		if (_transparency < 1f)
 		{
-			Material[] materials = _materials;
-			foreach (Material material in materials)
+			foreach (Material material in _materials)
 			{
 				if (material != null && !Mathf.Approximately(material.color.a, _transparency))
 				{

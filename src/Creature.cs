@@ -809,8 +809,7 @@ public class Creature : GameUnit
 		{
 			yield return null;
 		}
-		VisualEffect[] attackStartVFX = AttackStartVFX;
-		foreach (VisualEffect vfx in attackStartVFX)
+		foreach (VisualEffect vfx in AttackStartVFX)
 		{
 			yield return StartCoroutine(vfx.Run());
 		}
@@ -879,8 +878,7 @@ public class Creature : GameUnit
 			Destroy(projectile);
 		}
 
-		VisualEffect[] attackHitVFX = AttackHitVFX;
-		foreach (VisualEffect vfx in attackHitVFX)
+		foreach (VisualEffect vfx in AttackHitVFX)
 		{
 			Vector3 pos = ProjectileEffect != null ? AttackTarget.transform.TransformPoint(ProjectileOffset) : AttackTarget.transform.position;
 			yield return StartCoroutine(vfx.Run(pos, Quaternion.identity));
@@ -920,10 +918,9 @@ public class Creature : GameUnit
 					GameUnit gameUnit = node.Units.FirstOrDefault() as GameUnit;
 					if (gameUnit != null)
 					{
-						attackHitVFX = AttackHitVFX;
-						foreach (VisualEffect vfx2 in attackHitVFX)
+						foreach (VisualEffect vfx in AttackHitVFX)
 						{
-							yield return StartCoroutine(vfx2.Run(node.transform.position, Quaternion.identity));
+							yield return StartCoroutine(vfx.Run(node.transform.position, Quaternion.identity));
 						}
 
 						Inflict(gameUnit, AOEDamage);
@@ -993,8 +990,7 @@ public class Creature : GameUnit
 			List<GameUnit> healed = units.FindAll((u) => u.Owner == Owner);
 			if (healed.Any())
 			{
-				VisualEffect[] attackStartVFX = AttackStartVFX;
-				foreach (VisualEffect vfx in attackStartVFX)
+				foreach (VisualEffect vfx in AttackStartVFX)
 				{
 					yield return StartCoroutine(vfx.Run());
 				}
@@ -1007,11 +1003,10 @@ public class Creature : GameUnit
 					}
 					if (unit.Heal(PassiveAreaHeal))
 					{
-						VisualEffect[] attackHitVFX = AttackHitVFX;
-						foreach (VisualEffect vfx2 in attackHitVFX)
+						foreach (VisualEffect vfx in AttackHitVFX)
 						{
 							Vector3 pos = ProjectileEffect != null ? unit.transform.TransformPoint(ProjectileOffset) : unit.transform.position;
-							yield return StartCoroutine(vfx2.Run(pos, Quaternion.identity));
+							yield return StartCoroutine(vfx.Run(pos, Quaternion.identity));
 						}
 						healAmount++;
 					}
@@ -1026,8 +1021,7 @@ public class Creature : GameUnit
 			List<GameUnit> damaged = units.FindAll((u) => u.Owner != Owner);
 			if (damaged.Any())
 			{
-				VisualEffect[] attackStartVFX = AttackStartVFX;
-				foreach (VisualEffect vfx in attackStartVFX)
+				foreach (VisualEffect vfx in AttackStartVFX)
 				{
 					yield return StartCoroutine(vfx.Run());
 				}
@@ -1040,11 +1034,10 @@ public class Creature : GameUnit
 					}
 					if (unit.Damage(PassiveAreaDamage))
 					{
-						VisualEffect[] attackHitVFX = AttackHitVFX;
-						foreach (VisualEffect vfx3 in attackHitVFX)
+						foreach (VisualEffect vfx in AttackHitVFX)
 						{
 							Vector3 pos = ProjectileEffect != null ? unit.transform.TransformPoint(ProjectileOffset) : unit.transform.position;
-							yield return StartCoroutine(vfx3.Run(pos, Quaternion.identity));
+							yield return StartCoroutine(vfx.Run(pos, Quaternion.identity));
 						}
 						dmgAmount++;
 					}
