@@ -128,9 +128,9 @@ public class Creature : GameUnit
 		}
 		// Range is measured from the unit's own node, so the distance already covered to fromNode
 		// is taken off the remaining reach.
-		int num = GetMoveRange(ravenPower);
-		num -= Node.TileCountTo(fromNode);
-		List<TileNode> list = fromNode.GetNeighbours(ForwardRotation, MoveDirections, num, MoveTileLayers, !IsFlying);
+		int range = GetMoveRange(ravenPower);
+		range -= Node.TileCountTo(fromNode);
+		List<TileNode> list = fromNode.GetNeighbours(ForwardRotation, MoveDirections, range, MoveTileLayers, !IsFlying);
 		if (list != null)
 		{
 			list = list.FindAll((n) => n.Units.Count == 0 && OccupyTileLayers.IsSet(n.TileTypesMask));
@@ -183,8 +183,8 @@ public class Creature : GameUnit
 			return new List<TileNode>();
 		}
 		// Only tiles along the one direction, within the reach left after getting to fromNode.
-		int num = GetMoveRange(Owner.Power) - Node.TileCountTo(fromNode);
-		List<TileNode> list = fromNode.GetNeighbours(direction, num, MoveTileLayers, !IsFlying);
+		int range = GetMoveRange(Owner.Power) - Node.TileCountTo(fromNode);
+		List<TileNode> list = fromNode.GetNeighbours(direction, range, MoveTileLayers, !IsFlying);
 		if (list != null)
 		{
 			list = list.FindAll((n) => n.Units.Count == 0 && OccupyTileLayers.IsSet(n.TileTypesMask));
@@ -389,11 +389,11 @@ public class Creature : GameUnit
 		{
 			return 0;
 		}
-		int num = GetMoveCost(tileNode);
+		int cost = GetMoveCost(tileNode);
 		// Total cost is the move to the attack position plus the attack over the remaining
 		// distance from there.
-		num += GetAttackCost(tileNode.TileCountTo(targetNode));
-		return num;
+		cost += GetAttackCost(tileNode.TileCountTo(targetNode));
+		return cost;
 	}
 
 	public int TileCountTo(TileNode node)
@@ -677,12 +677,12 @@ public class Creature : GameUnit
 	/// </summary>
 	private int GetCost(int tileCount, float mod)
 	{
-		int num = 0;
+		int tileSum = 0;
 		for (int i = 1; i <= tileCount; i++)
 		{
-			num += i;
+			tileSum += i;
 		}
-		return Mathf.CeilToInt(num * mod);
+		return Mathf.CeilToInt(tileSum * mod);
 	}
 
 	private int GetMoveCost(int tileCount)

@@ -8,6 +8,6 @@ public class HUDRoot : MonoBehaviour
 	private void Awake()
 	{
 		// Static handle to this HUD object, overwritten by whichever instance wakes last.
-		go = base.gameObject;
+		go = gameObject;
 	}
 }
