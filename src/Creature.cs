@@ -224,9 +224,9 @@ public class Creature : GameUnit
 		List<TileNode> attackNodes = new List<TileNode>();
 		foreach (TileNode item in fromNodes)
 		{
-			IEnumerable<TileNode> collection = GetAttackNodes(item, ravenPower);
+			IEnumerable<TileNode> itemAttackNodes = GetAttackNodes(item, ravenPower);
 			// Union over all start nodes; duplicates are skipped so each target appears once.
-			attackNodes.AddRange(collection.Where((n) => !attackNodes.Contains(n)));
+			attackNodes.AddRange(itemAttackNodes.Where((n) => !attackNodes.Contains(n)));
 		}
 		return attackNodes;
 	}
@@ -267,8 +267,7 @@ public class Creature : GameUnit
 		// The area shape is oriented along the line from attacker to target, so directional AOE
 		// patterns follow the attack.
 		Quaternion direction = Quaternion.LookRotation(attackNode.transform.position - fromNode.transform.position);
-		List<TileNode> neighbours = attackNode.GetNeighbours(direction, AOEDirections, AOERange, AOETileLayers, false);
-		return neighbours;
+		return attackNode.GetNeighbours(direction, AOEDirections, AOERange, AOETileLayers, false);
 	}
 
 	public bool HasFriendlyFire(TileNode fromNode, TileNode attackNode)
@@ -277,12 +276,12 @@ public class Creature : GameUnit
 		{
 			return false;
 		}
-		List<TileNode> aOENodes = GetAOENodes(fromNode, attackNode);
-		if (aOENodes == null)
+		List<TileNode> aoeNodes = GetAOENodes(fromNode, attackNode);
+		if (aoeNodes == null)
 		{
 			return false;
 		}
-		foreach (TileNode item in aOENodes)
+		foreach (TileNode item in aoeNodes)
 		{
 			// True as soon as any tile in the area holds a unit of the same owner; healers never
 			// count as friendly fire.
@@ -384,15 +383,15 @@ public class Creature : GameUnit
 		{
 			return 0;
 		}
-		TileNode tileNode = fromNode ?? GetAttackFromNode(targetNode);
-		if (tileNode == null)
+		TileNode attackFromNode = fromNode ?? GetAttackFromNode(targetNode);
+		if (attackFromNode == null)
 		{
 			return 0;
 		}
-		int cost = GetMoveCost(tileNode);
+		int cost = GetMoveCost(attackFromNode);
 		// Total cost is the move to the attack position plus the attack over the remaining
 		// distance from there.
-		cost += GetAttackCost(tileNode.TileCountTo(targetNode));
+		cost += GetAttackCost(attackFromNode.TileCountTo(targetNode));
 		return cost;
 	}
 
@@ -459,8 +458,8 @@ public class Creature : GameUnit
 		{
 			return false;
 		}
-		TileNode tileNode = fromNode ?? GetAttackFromNode(unit.Node);
-		if (tileNode == null)
+		TileNode attackFromNode = fromNode ?? GetAttackFromNode(unit.Node);
+		if (attackFromNode == null)
 		{
 			return false;
 		}
@@ -472,7 +471,7 @@ public class Creature : GameUnit
 		if (Backstab)
 		{
 			// Backstab only multiplies damage; with BackstabMultiplier 1 it just sets IsBackstab.
-			isBackstab = IsAttackingFromBehind(unit.Node, tileNode);
+			isBackstab = IsAttackingFromBehind(unit.Node, attackFromNode);
 			if (isBackstab)
 			{
 				damageMultiplier = BackstabMultiplier;
@@ -481,7 +480,7 @@ public class Creature : GameUnit
 		AttackData attackData = new AttackData
 		{
 			Target = unit,
-			FromNode = tileNode,
+			FromNode = attackFromNode,
 			Damage = damage * damageMultiplier,
 			Stun = stun,
 			IsBackstab = isBackstab
@@ -586,11 +585,11 @@ public class Creature : GameUnit
 			List<TileNode> attack = new List<TileNode>();
 			foreach (TileNode item in list)
 			{
-				IEnumerable<TileNode> attackNodes2 = GetAttackNodes(item);
-				if (attackNodes2 != null)
+				IEnumerable<TileNode> itemAttackNodes = GetAttackNodes(item);
+				if (itemAttackNodes != null)
 				{
 					// The unit's own tile is never an attack target.
-					attack.AddRange(attackNodes2.Where((n) => !attack.Contains(n) && n != Node));
+					attack.AddRange(itemAttackNodes.Where((n) => !attack.Contains(n) && n != Node));
 				}
 			}
 			attackNodes.AddRange(attack);
@@ -795,17 +794,17 @@ public class Creature : GameUnit
 		this.AttackStarted?.Invoke(this);
 		Owner.OnMovePerformed();
 		LookAt(AttackTarget.transform);
-		Creature attackUnit = AttackTarget as Creature;
+		Creature targetCreature = AttackTarget as Creature;
 		// A backstabbed target does not turn to face the attacker.
-		if (attackUnit != null && !this.AttackData.IsBackstab)
+		if (targetCreature != null && !this.AttackData.IsBackstab)
 		{
-			attackUnit.LookAt(transform);
+			targetCreature.LookAt(transform);
 		}
 		if (this.AttackData.IsBackstab)
 		{
 			AttackTarget.HUDText.Add(Localization.Get("HUD_BACKSTAB"), Color.red, 1f);
 		}
-		while (IsRotating || (attackUnit != null && attackUnit.IsRotating))
+		while (IsRotating || (targetCreature != null && targetCreature.IsRotating))
 		{
 			yield return null;
 		}
