@@ -46,17 +46,17 @@ public class AIAttackAction : AIAction
         AttackFromNodes.Add(attackFromNode);
     }
 
-    public void AddCreatures(List<Creature> creatures, List<TileNode> attackFromNode)
+    public void AddCreatures(List<Creature> creatures, List<TileNode> attackFromNodes)
     {
         // Mismatched or empty input adds nothing, so the parallel lists never drift out of step.
-        if (creatures.Count != attackFromNode.Count || creatures.Count == 0)
+        if (creatures.Count != attackFromNodes.Count || creatures.Count == 0)
         {
             Debug.LogWarning("Trying to add creatures and attack from nodes with different size");
             return;
         }
 
         Creatures.AddRange(creatures);
-        AttackFromNodes.AddRange(attackFromNode);
+        AttackFromNodes.AddRange(attackFromNodes);
     }
 
     public override IEnumerator Apply()

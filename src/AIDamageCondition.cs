@@ -105,14 +105,12 @@ public class AIDamageCondition : AIBehaviorCondition
 
     private int GetAttackGain()
     {
-        var creatures = AIBehavior.Creatures;
-        return GetGain(creatures);
+        return GetGain(AIBehavior.Creatures);
     }
 
     private int GetDefenseGain()
     {
-        var creatures = AIBehavior.EnemyCreatures;
-        return GetGain(creatures);
+        return GetGain(AIBehavior.EnemyCreatures);
     }
 
     private int GetGain(List<Creature> creatures)

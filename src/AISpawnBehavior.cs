@@ -366,11 +366,11 @@ public class AISpawnBehavior : AIBehavior {
             return result;
         }
 
-        int nodeDamage = int.MaxValue;
+        int lowestDamage = int.MaxValue;
         foreach (TileNode spawnNode in spawnNodes) {
-            int maxDamage = GetTileNodeMinDamage(spawnNode);
-            if (maxDamage < nodeDamage) {
-                nodeDamage = maxDamage;
+            int damage = GetTileNodeMinDamage(spawnNode);
+            if (damage < lowestDamage) {
+                lowestDamage = damage;
                 result = spawnNode;
             }
         }
