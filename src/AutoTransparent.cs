@@ -25,7 +25,7 @@ public class AutoTransparent : MonoBehaviour
 	{
 		// Resetting to 0.5 restarts the fade, so calling this every frame holds the object half
 		// transparent.
-		_transparency = 0.5f;
+		_transparency = TARGET_TRANSPARANCY;
 	}
 
 	public void Start()

@@ -337,8 +337,7 @@ public class CameraController : MonoBehaviour
 			break;
 		case ContinuousGesturePhase.Updated:
 		{
-			Vector2 deltaMove = gesture.DeltaMove.Centimeters();
-			Pan(deltaMove);
+			Pan(gesture.DeltaMove.Centimeters());
 			break;
 		}
 		case ContinuousGesturePhase.Ended:

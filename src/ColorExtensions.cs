@@ -152,7 +152,6 @@ public static class ColorExtensions {
     }
 
     public static Color Invert(this Color color) {
-        Color invertColor = new Color(1f - color.r, 1f - color.g, 1f - color.b, color.a);
-        return invertColor;
+        return new Color(1f - color.r, 1f - color.g, 1f - color.b, color.a);
     }
 }

@@ -242,8 +242,7 @@ public class CreatureAnimator : MonoBehaviour
             var moveToNode = _creature.MoveToNode;
             if (moveToNode != null && !_creature.IsHumanoid)
             {
-                var pathBlocked = _creature.IsPathBlocked;
-                SetBool("PathBlocked", pathBlocked);
+                SetBool("PathBlocked", _creature.IsPathBlocked);
             }
         }
 

@@ -142,8 +142,7 @@ public class GUIRootBattleground : MonoBehaviour
 		_selectedUnitWidget = unitWidget;
 		_game.ResetTileNodeMarkers();
 
-        var ghostManager = UnitGhostManager.Instance;
-	    ghostManager.HideGhosts();
+		UnitGhostManager.Instance.HideGhosts();
 		if (_selectedUnitWidget != null)
 		{
 			_game.SetSelectedUnit(null);

@@ -60,7 +60,7 @@ public class GUIUnitWidgetContainer : TUIListItem
     // Relies on Unity's bool conversion of the player object.
     if ((bool)Game.Controller.Player1)
     {
-      Game.Controller.Player1.RavenPowerChanged += delegate(int i, int i1)
+      Game.Controller.Player1.RavenPowerChanged += delegate(int oldRavenPower, int newRavenPower)
       {
         RefreshHighlight();
       };
@@ -68,7 +68,7 @@ public class GUIUnitWidgetContainer : TUIListItem
 
     if (Game.Controller.Player2 != null)
       {
-        Game.Controller.Player2.RavenPowerChanged += delegate(int i, int i1)
+        Game.Controller.Player2.RavenPowerChanged += delegate(int oldRavenPower, int newRavenPower)
         {
           RefreshHighlight();
         };

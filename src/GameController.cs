@@ -1529,8 +1529,7 @@ public class GameController : MonoBehaviour
 						_runeCastNode = node;
 					}
 					_actionType = ActionType.Rune;
-					int costPlayerPower = UI.SelectedSpell.RavenCost;
-					UI.ShowActionIndicator(costPlayerPower, UI.SelectedSpell.Image.Texture2D);
+					UI.ShowActionIndicator(UI.SelectedSpell.RavenCost, UI.SelectedSpell.Image.Texture2D);
 				} else {
 					_actionType = ActionType.Invalid;
 					UI.ShowActionIndicator(ActionType.Invalid, -1);
