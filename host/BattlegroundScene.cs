@@ -14,7 +14,7 @@ public static partial class Scenes
         terrain.tag = "TerrainPlane";
         terrain.AddComponent<BoxCollider>().size = new Vector3(20f, 0.1f, 20f);
 
-        var map = Board(new GameObject("Map"));
+        Board(new GameObject("Map"));
 
         var rig = new GameObject("Camera Rig");
         var cameraController = rig.AddComponent<CameraController>();
@@ -49,7 +49,7 @@ public static partial class Scenes
         game.PowerTileEnemyMaterial = Kit.Material("PowerEnemy");
         game.PowerTilePrefab = Resources.Load<GameObject>("Effects/PowerTile");
         game.UnitHUDTextPrefab = Resources.Load<HUDText>("HUD/HUDText");
-        game.SpawnShield = (Rune)Object.Instantiate(Resources.Load<Rune>("Special/SpawnShield"));
+        game.SpawnShield = Object.Instantiate(Resources.Load<Rune>("Special/SpawnShield"));
         game.SpawnShield.name = "Spawn Shield";
         game.IngamePortraitHero1 = Kit.Add<MeshRenderer>(go, "Portrait1");
         game.IngamePortraitHero2 = Kit.Add<MeshRenderer>(go, "Portrait2");

@@ -165,7 +165,7 @@ public class AIRulesTests : BoardTestBase
         StartBoard();
         foreach (var id in new[] { 1, 3, 4 })
         {
-            var rune = (Rune)Object.Instantiate(Game.GetRune(id));
+            var rune = Object.Instantiate(Game.GetRune(id));
             rune.Owner = P1;
             P1.Runes.Add(rune);
         }
@@ -178,7 +178,7 @@ public class AIRulesTests : BoardTestBase
 
         var strike = Apply<AIRuneAction>(new AIRuneBehavior { RuneType = Rune.Type.Damage, AttackSureKill = true });
         Assert.Same(Tile(32), strike.Node);
-        Assert.Equal(50 + 30, strike.Weight);
+        Assert.Equal(AIRuneBehavior.KILL_WEIGHT + 30, strike.Weight);
         painter.Damage(6);
         Assert.Same(Tile(24), Apply<AIRuneAction>(new AIRuneBehavior { RuneType = Rune.Type.Heal, OffensiveRate = 100 }).Node);
         // Only a unit an enemy could kill outright is shielded: the Painter at 1 hitpoint, not the Judge.

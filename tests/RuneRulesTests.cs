@@ -10,7 +10,7 @@ public class RuneRulesTests : BoardTestBase
 
     Rune NewRune(int id, GamePlayer owner)
     {
-        var rune = (Rune)Object.Instantiate(Game.GetRune(id));
+        var rune = Object.Instantiate(Game.GetRune(id));
         rune.Owner = owner;
         return rune;
     }
@@ -28,7 +28,7 @@ public class RuneRulesTests : BoardTestBase
     public void UnitRunesNeedAnAllowedUnshieldedTargetWithoutAnotherLastingEffect()
     {
         StartBoard();
-        var own = Place("Painter", P1, 24);
+        Place("Painter", P1, 24);
         var enemy = Place("Judge", P2, 31);
         var strike = NewRune(Strike, P1);
         Assert.True(strike.IsValidCastNode(Tile(31)));

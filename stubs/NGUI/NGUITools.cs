@@ -13,7 +13,7 @@ public static class NGUITools
     /// <summary>A copy of prefab under parent, keeping the prefab's local position, rotation and scale, on the parent's layer.</summary>
     public static GameObject AddChild(GameObject parent, GameObject prefab)
     {
-        var go = (GameObject)Object.Instantiate(prefab);
+        var go = Object.Instantiate(prefab);
         if (parent != null)
         {
             var t = go.transform;
